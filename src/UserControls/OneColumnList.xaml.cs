@@ -49,7 +49,7 @@ namespace NorsaVia.UserControls
         /// Yields items in the order they were added. Adding or removing items while iterating
         /// throws, because this walks the List.
         /// </summary>
-        public IEnumerable<OneColumnListItem> GetEnumerator()
+        public IEnumerator<OneColumnListItem> GetEnumerator()
         {
             foreach ( OneColumnListItem OCLI in Items )
             {

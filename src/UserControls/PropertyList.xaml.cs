@@ -74,7 +74,7 @@ namespace NorsaVia.UserControls
         //--------------------------------------------------------------------
         //Properties
 
-        public void AddProperty(string Caption, string Value, ComboBoxItem[] Values,bool ReadOnly)
+        public void AddProperty(string Caption, string Value, ComboBoxItem[] Values,bool ReadOnly = false)
         {
             // The label, separator column and value column are filled in the same order so the
             // three stacks stay aligned row by row.
@@ -111,7 +111,7 @@ namespace NorsaVia.UserControls
             SetupScrollbar();
         }
 
-        public void AddProperty(string Caption, string Value, List<string> Values,bool ReadOnly)
+        public void AddProperty(string Caption, string Value, List<string> Values,bool ReadOnly = false)
         {
             Border BLabel = AddLabel(Caption);
             Border Separator = AddGridSplitter();
@@ -141,7 +141,7 @@ namespace NorsaVia.UserControls
             SetupScrollbar();
         }
 
-        public void AddProperty(string Caption, string Value, string[] Values,bool ReadOnly)
+        public void AddProperty(string Caption, string Value, string[] Values,bool ReadOnly = false)
         {
             Border BLabel = AddLabel(Caption);
             Border Separator= AddGridSplitter();
@@ -174,7 +174,7 @@ namespace NorsaVia.UserControls
             SetupScrollbar();
         }
 
-        public void AddProperty(string Caption, bool Value,bool ReadOnly)
+        public void AddProperty(string Caption, bool Value,bool ReadOnly = false)
         {
             Border BLabel = AddLabel(Caption);
             Border Separator= AddGridSplitter();
@@ -206,7 +206,7 @@ namespace NorsaVia.UserControls
             SetupScrollbar();
         }
 
-        public void AddProperty(String Caption, string Value,bool ReadOnly)
+        public void AddProperty(String Caption, string Value,bool ReadOnly = false)
         {
             Border BLabel=AddLabel(Caption);
             Border Separator=AddGridSplitter();

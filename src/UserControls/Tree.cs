@@ -19,7 +19,7 @@ namespace NorsaVia.UserControls
 		public string StringData;
         Style ItemLabelContainerUnselected, ItemLabelContainerSelected;
 
-		public OneColumnListItem(string Caption, string StringData, object ObjectData)
+		public OneColumnListItem(string Caption, string StringData = null, object ObjectData = null)
 		{
 			this.StringData = StringData;
 			this.ObjectData = ObjectData;

@@ -4,13 +4,6 @@ using System.Collections.Generic;
 
 using System.IO;
 
-using NorsaVia.Types.Database;
-using NorsaVia.Types.List;
-using NorsaVia.Types.Hardware;
-using NorsaVia.Types.Storage;
-using NorsaVia.Snippets.List;
-using NorsaVia.Snippets.Parser;
-using NorsaVia.Snippets.Platform;
 using NorsaVia.Utils;
 
 namespace NorsaVia.Translators.CSharp

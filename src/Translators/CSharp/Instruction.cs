@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using System.Collections.Generic;
 using System.Linq;
 using NorsaVia.Utils;
-using NorsaVia.Snippets.Parser;
 
 namespace NorsaVia.Translators.CSharp
 {

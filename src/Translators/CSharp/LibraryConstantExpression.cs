@@ -1,12 +1,5 @@
 using System;
 using System.Xml.Linq;
-using NorsaVia.Types.Database;
-using NorsaVia.Types.List;
-using NorsaVia.Types.Hardware;
-using NorsaVia.Types.Storage;
-using NorsaVia.Snippets.List;
-using NorsaVia.Snippets.Parser;
-using NorsaVia.Snippets.Platform;
 using NorsaVia.Utils;
 using System.Globalization;
 

@@ -1,0 +1,7 @@
+namespace NorsaVia.Utils
+{
+	public class VariableInfo
+	{
+		public bool Public;
+	}
+}
