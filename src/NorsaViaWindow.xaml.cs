@@ -236,26 +236,31 @@ namespace NorsaVia
         }
 
         /// <summary>
-        /// Renames the Library, Behavior, External or Native selected in the tree, unless its pane
-        /// holds its file.
+        /// Asks a new name for the Library, Behavior, External or Native selected in the tree.
         /// </summary>
         private void CWC_OnRenameObject()
         {
-            if (SelectedItem == null || SelectedItem.StringData == null || SelectedItem.StringData == "Build")
-                return;
-            FileBroker.Request R = FileBroker.RequestFile((string)SelectedItem.ObjectData);
-            if (R == null)
-            {
-                NorsaViaMessageBox.ShowRequestedFileOpenedExclusively();
-                return;
-            }
-            R.ReleaseFile();
             TreeItem TI = SelectedItem;
-            OpenOrActivate("RenameObject", () => new RenameObject(this, TI));
+            if (TI != null && TI.StringData != null && TI.StringData != "Build")
+                OpenOrActivate("RenameObject", () => new RenameObject(this, TI));
         }
 
+        /// <summary>
+        /// Renames the object's file and the references to it in the folder, unless a pane holds
+        /// one of the files: its edits would be lost.
+        /// </summary>
         public void RenameObject(TreeItem TI, string Name)
         {
+            foreach (string File in ElementFiles().Keys)
+            {
+                FileBroker.Request R = FileBroker.RequestFile(InputFolder + "\\" + File + ".xml");
+                if (R == null)
+                {
+                    NorsaViaMessageBox.ShowRequestedFileOpenedExclusively();
+                    return;
+                }
+                R.ReleaseFile();
+            }
             Rename.Element(InputFolder, TI.Caption, Name);
             TI.Caption = Name;
             TI.ObjectData = InputFolder + "\\" + Name + ".xml";
