@@ -23,7 +23,6 @@ namespace NorsaVia.Editors
         /// only while it is set, so a release without a press on a button does nothing.
         /// </summary>
         bool IsMouseCaptured;
-        TreeItem TI;
         string Name;
         OneColumnListItem CurrentVariableItem, CurrentFunctionItem;
         /// <summary>
@@ -36,7 +35,6 @@ namespace NorsaVia.Editors
         {
             InitializeComponent();
             string DocumentFile = (string)TI.ObjectData;
-            this.TI = TI;
             Name = Path.GetFileNameWithoutExtension(DocumentFile);
             TBTitle.Text = Name + " [External]";
 
@@ -125,14 +123,10 @@ namespace NorsaVia.Editors
                             }
                             else
                             {
-                                // The tree is kept before the release because R is then set to
-                                // null. If the file cannot be requested again after writing, R
-                                // stays null and the pane becomes read-only.
-                                XElement X = R.File;
-                                R.ReleaseFile();
-                                R = null;
-                                X.Save((string)TI.ObjectData);
-                                R = FileBroker.RequestFile((string)TI.ObjectData);
+                                // Written through the request's own stream, so the lists and open
+                                // editors go on editing the document that the next Save writes.
+                                R.FileStream.SetLength(0);
+                                R.File.Save(R.FileStream);
                             }
                             break;
 

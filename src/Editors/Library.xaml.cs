@@ -20,8 +20,6 @@ namespace NorsaVia.Editors
         /// </summary>
         private bool IsMouseCaptured = false;
 
-        private TreeItem TI;
-
         private NorsaViaWindow ADPW;
 
         private string Name;
@@ -41,7 +39,6 @@ namespace NorsaVia.Editors
 
             String LibraryFile = (string)TI.ObjectData;
 
-            this.TI = TI;
             this.ADPW = ADPW;
 
             Name = Path.GetFileNameWithoutExtension(LibraryFile);
@@ -134,14 +131,10 @@ namespace NorsaVia.Editors
                                 break;
                             }
 
-                            // F is kept in a local because R is cleared before writing. If the new
-                            // request returns null, the pane becomes read-only.
-                            XElement F = R.File;
-                            R.ReleaseFile();
-                            R = null;
-
-                            F.Save((string)TI.ObjectData);
-                            R = FileBroker.RequestFile((string)TI.ObjectData);
+                            // Written through the request's own stream, so the lists and open
+                            // editors go on editing the document that the next Save writes.
+                            R.FileStream.SetLength(0);
+                            R.File.Save(R.FileStream);
                             break;
                         case "VVAdd":
                             if (R == null)

@@ -1765,6 +1765,7 @@ namespace NorsaVia.Parsers
 
                     #region Sum
                     //--------------------------
+                    case "Remainder":
                     case "Sum":
                         OldElements1 = EEE.Expression;
                         OldElements1.Element("LeftExpression").RemoveNodes();

@@ -43,14 +43,14 @@ namespace NorsaVia.UserControls
             {
                 if (value)
                 {
-                    // True collapses the end column and shows a hand cursor. False restores the
-                    // 10-pixel column and the default cursor.
-                    CDTerninator.Width = new GridLength(0, GridUnitType.Pixel);
+                    // True opens the 10-pixel hot spot of an empty slot with a hand cursor. False
+                    // collapses it to nothing beside the slot's expression.
+                    CDTerninator.Width = new GridLength(10, GridUnitType.Pixel);
                     RHotSpot.Cursor = Cursors.Hand;
                 }
                 else
                 {
-                    CDTerninator.Width = new GridLength(10, GridUnitType.Pixel);
+                    CDTerninator.Width = new GridLength(0, GridUnitType.Pixel);
                     RHotSpot.Cursor = null;
 
                 }
@@ -62,9 +62,9 @@ namespace NorsaVia.UserControls
         #region Private Methods
         private void Rectangle_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // The hot spot only reacts while the end column is collapsed to zero width. Otherwise
-            // the click passes on unhandled.
-            if (CDTerninator.Width.Value == 0)
+            // The hot spot only reacts while the slot is empty (Terminal). Otherwise the click
+            // passes on unhandled.
+            if (CDTerninator.Width.Value != 0)
             {
                 if (e.ClickCount > 1)
                 {
