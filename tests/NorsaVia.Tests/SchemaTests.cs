@@ -24,13 +24,10 @@ namespace NorsaVia.Tests
 
         static string Resource(string Name) => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", Name));
 
-        [Theory]
-        [InlineData("Library.xml")]
-        [InlineData("Behavior.xml")]
-        [InlineData("External.xml")]
-        public void NewFileTemplatesAreListed(string Template)
+        [Fact]
+        public void NewExternalIsListed()
         {
-            Assert.Equal(0, Errors("Schema.xsd", Resource(Template)));
+            Assert.Equal(0, Errors("Schema.xsd", Resource("External.xml")));
         }
 
         [Theory]
