@@ -118,10 +118,7 @@ namespace NorsaVia.Editors
                     switch (Tag)
                     {
                         case "Save":
-                            // Written through the request's own stream, so the lists and open
-                            // editors go on editing the document that the next Save writes.
-                            R.FileStream.SetLength(0);
-                            R.File.Save(R.FileStream);
+                            R.Save();
                             break;
                         case "BAdd":
                             CW.Open(new FunctionPrototype(TBTitle.Text + " / New Binding", this));

@@ -131,10 +131,7 @@ namespace NorsaVia.Editors
                                 break;
                             }
 
-                            // Written through the request's own stream, so the lists and open
-                            // editors go on editing the document that the next Save writes.
-                            R.FileStream.SetLength(0);
-                            R.File.Save(R.FileStream);
+                            R.Save();
                             break;
                         case "VVAdd":
                             if (R == null)

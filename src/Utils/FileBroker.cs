@@ -60,6 +60,15 @@ namespace NorsaVia.Utils
                 File = XElement.Load(FileStream, LoadOptions.SetLineInfo);
             }
             /// <summary>
+            /// Writes the document back through the request's own stream, so its holders go on
+            /// editing the document that the next Save writes.
+            /// </summary>
+            public void Save()
+            {
+                FileStream.SetLength(0);
+                File.Save(FileStream);
+            }
+            /// <summary>
             /// Releases the file and sets its underlying XML document and stream to null. Calling this method more than once has no further effect.
             /// </summary>
             /// <seealso cref="Request">Request class</seealso>
