@@ -261,7 +261,7 @@ namespace NorsaVia
                 }
                 R.ReleaseFile();
             }
-            Rename.Element(InputFolder, TI.Caption, Name);
+            Rename.Element(InputFolder, TI.StringData, TI.Caption, Name);
             TI.Caption = Name;
             TI.ObjectData = InputFolder + "\\" + Name + ".xml";
         }

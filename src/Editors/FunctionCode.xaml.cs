@@ -31,6 +31,10 @@ namespace NorsaVia.Editors
         OneColumnListItem OCLI;
         NorsaViaWindow ADPW;
         bool ReadOnly;
+        /// <summary>
+        /// The Code View the pane was loaded with; Confirm reads back the control of this view.
+        /// </summary>
+        string CodeView;
 
         OneColumnListItem CurrentFunctionParameterItem;
         OneColumnListItem CurrentFunctionVariableItem;
@@ -66,9 +70,9 @@ namespace NorsaVia.Editors
 
             LoadFunctionStructure(XEFunction);
 
-            // Confirm switches on this same setting again, so the case strings there must match
+            // Confirm switches on this same remembered view, so the case strings there must match
             // these.
-            switch (NorsaViaWindow.ConfigXML.Attribute("CodeView").Value)
+            switch (CodeView = NorsaViaWindow.ConfigXML.Attribute("CodeView").Value)
             {
                 case "Textual (NorsaVia style)":
                     LoadFunctionCodeTextualNorsaViaStyle(XEFunction.Element("Code").Elements());
@@ -196,7 +200,7 @@ namespace NorsaVia.Editors
                             // Despite its name, this holds the Code child, not the function
                             // element.
                             XElement XEFunction = ((XElement)OCLI.ObjectData).Element("Code");
-                            switch (NorsaViaWindow.ConfigXML.Attribute("CodeView").Value)
+                            switch (CodeView)
                             {
                                 case "Textual (NorsaVia style)":
                                     {

@@ -24,6 +24,7 @@ namespace NorsaVia.Editors {
         private OneColumnListItem OCLI;
         private NorsaViaWindow ADPW;
         private bool ReadOnly;
+        private string CodeView;
         private OneColumnListItem CurrentFunctionVariableItem;
         private CodeEditorElement CurrentCodeItem;
 
@@ -47,9 +48,9 @@ namespace NorsaVia.Editors {
             this.PLDetalhes.AddProperty("Name", this.FunctionContext, true);
             LoadFunctionStructure(e);
             // CodeView picks one of three views and only its control is shown. Confirm switches on
-            // the same setting to know which control to read back. Any value other than the two
-            // textual ones means graphical.
-            switch(NorsaViaWindow.ConfigXML.Attribute("CodeView").Value) {
+            // the same remembered value to know which control to read back. Any value other than
+            // the two textual ones means graphical.
+            switch(this.CodeView = NorsaViaWindow.ConfigXML.Attribute("CodeView").Value) {
                 case "Textual (NorsaVia style)":
                     LoadFunctionCodeTextualNorsaViaStyle(e.Element("Code").Elements());
                     this.TBEditor.Visibility = Visibility.Visible;
@@ -152,7 +153,7 @@ namespace NorsaVia.Editors {
                             // Old is the Code element of the live function XML, so the replacement
                             // shows up in the item's data.
                             Old = ((XElement)this.OCLI.ObjectData).Element("Code");
-                            switch(NorsaViaWindow.ConfigXML.Attribute("CodeView").Value) {
+                            switch(this.CodeView) {
                                 case "Textual (NorsaVia style)":
                                     // Unparse returns null on a syntax error. The pane then stays
                                     // open with the caret at PositionOfError and Code untouched.

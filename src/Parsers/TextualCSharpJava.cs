@@ -239,7 +239,7 @@ namespace NorsaVia.Parsers
         static XElement UnparseCondition()
             {
             Source.Expect("(");
-            XElement Condition = UnparseExpression(1);
+            XElement Condition = Source.Condition(Source.Peek().Position, UnparseExpression(1));
             Source.Expect(")");
             return Condition;
             }
@@ -278,6 +278,7 @@ namespace NorsaVia.Parsers
             {
             if (Level == 6)
                 return UnparseOperand();
+            int Start = Source.Peek().Position;
             XElement Left = UnparseExpression(Level + 1);
             while (true)
                 {
@@ -286,7 +287,10 @@ namespace NorsaVia.Parsers
                     return Left;
                 Source.Next();
                 string Side = Level < 3 ? "Condition" : "Expression";
-                Left = new XElement(Operators[Operator], new XElement("Left" + Side, Left), new XElement("Right" + Side, UnparseExpression(Level + 1)));
+                if (Level < 3)
+                    Source.Condition(Start, Left);
+                XElement Right = Level < 3 ? Source.Condition(Source.Peek().Position, UnparseExpression(Level + 1)) : UnparseExpression(Level + 1);
+                Left = new XElement(Operators[Operator], new XElement("Left" + Side, Left), new XElement("Right" + Side, Right));
                 if (Level == 3)
                     return Left;
                 }

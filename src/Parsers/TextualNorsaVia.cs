@@ -203,7 +203,7 @@ namespace NorsaVia.Parsers
                     return new XElement("Continue", Description);
                 case "If":
                     {
-                    XElement If = new XElement("If", Description, new XElement("Condition", UnparseExpression()), UnparseBlock("TruePath", "Else"), new XElement("FalsePath"));
+                    XElement If = new XElement("If", Description, new XElement("Condition", Source.Condition(Source.Peek().Position, UnparseExpression())), UnparseBlock("TruePath", "Else"), new XElement("FalsePath"));
                     if (Source.Take("Else"))
                         If.Element("FalsePath").ReplaceWith(UnparseBlock("FalsePath", "End"));
                     Source.Expect("End");
@@ -213,7 +213,7 @@ namespace NorsaVia.Parsers
                 case "Loop":
                     {
                     Source.Expect("While");
-                    XElement Loop = new XElement("Loop", Description, new XElement("Condition", UnparseExpression()), UnparseBlock("Code", "End"));
+                    XElement Loop = new XElement("Loop", Description, new XElement("Condition", Source.Condition(Source.Peek().Position, UnparseExpression())), UnparseBlock("Code", "End"));
                     Source.Expect("End");
                     Source.Expect("Loop");
                     return Loop;
@@ -333,12 +333,12 @@ namespace NorsaVia.Parsers
                 Name += Source.Next().Text;
             if (!Operators.Contains(Name))
                 throw Source.Error(T.Position);
-            Source.Expect("(");
-            XElement Left = UnparseExpression();
-            Source.Expect(",");
-            XElement Right = UnparseExpression();
-            Source.Expect(")");
             string Side = Name == "And" || Name == "Or" ? "Condition" : "Expression";
+            Source.Expect("(");
+            XElement Left = Side == "Condition" ? Source.Condition(Source.Peek().Position, UnparseExpression()) : UnparseExpression();
+            Source.Expect(",");
+            XElement Right = Side == "Condition" ? Source.Condition(Source.Peek().Position, UnparseExpression()) : UnparseExpression();
+            Source.Expect(")");
             return new XElement(Name, new XElement("Left" + Side, Left), new XElement("Right" + Side, Right));
             }
 
@@ -501,6 +501,18 @@ namespace NorsaVia.Parsers
                     Owner.Add(Item());
                 while (Take(","));
                 Expect(")");
+                }
+
+            /// <summary>
+            /// Answers Expression when it is a logical one, as a condition and the operands of And
+            /// and Or must be; else fails at Start, where Expression began. Callers pass
+            /// Peek().Position before the read, as arguments are evaluated from left to right.
+            /// </summary>
+            internal XElement Condition(int Start, XElement Expression)
+                {
+                if (!new[] { "True", "False", "Equal", "Different", "Less", "LessOrEqual", "Greater", "GreaterOrEqual", "And", "Or" }.Contains(Expression.Name.LocalName))
+                    throw Error(Start);
+                return Expression;
                 }
 
             internal FormatException Error(int Position)

@@ -10,10 +10,11 @@ namespace NorsaVia.Utils
 	public static class Rename
 	{
 		/// <summary>
-		/// Renames the file of an element and rewrites the Scope, Type and ReturnType values that
-		/// name it in every XML file of the folder, the renamed one included.
+		/// Renames the file of an element and rewrites the values that name it in every XML file
+		/// of the folder, the renamed one included: for a Native (Kind, the root name) its Type
+		/// and ReturnType values and the Scope "Name Functions", for the others a plain Scope.
 		/// </summary>
-		public static void Element(string InputFolder, string OldName, string NewName)
+		public static void Element(string InputFolder, string Kind, string OldName, string NewName)
 		{
 			File.Move(Path.Combine(InputFolder, OldName + ".xml"), Path.Combine(InputFolder, NewName + ".xml"));
 
@@ -27,8 +28,8 @@ namespace NorsaVia.Utils
 				foreach (XAttribute Attribute in Root.DescendantsAndSelf().Attributes())
 				{
 					string Name = Attribute.Name.LocalName;
-					if (Name == "Scope" && Attribute.Value == OldName + " Functions") { Attribute.Value = NewName + " Functions"; Changed = true; }
-					else if ((Name == "Scope" || Name == "Type" || Name == "ReturnType") && Attribute.Value == OldName) { Attribute.Value = NewName; Changed = true; }
+					if (Kind == "Native" && Name == "Scope" && Attribute.Value == OldName + " Functions") { Attribute.Value = NewName + " Functions"; Changed = true; }
+					else if ((Kind == "Native" ? Name == "Type" || Name == "ReturnType" : Name == "Scope") && Attribute.Value == OldName) { Attribute.Value = NewName; Changed = true; }
 				}
 				if (Changed) Root.Save(FilePath);
 			}

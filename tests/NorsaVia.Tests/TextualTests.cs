@@ -89,7 +89,7 @@ namespace NorsaVia.Tests
         // Operator precedence and brackets
         [InlineData(true, "x = (a - b) - c * (d * e);", "x = a - b - c * (d * e);")]
         [InlineData(true, "x = a - (b - c) / (Real64)(y + 1);", "x = a - (b - c) / (Real64)(y + 1);")]
-        [InlineData(true, "if ((a || b) && (c == d) == (e < f) || g) return;", "if ((a || b) && (c == d) == (e < f) || g)\r\n{\r\n    return;\r\n}")]
+        [InlineData(true, "if ((a < b || true) && (c == d) == (e < f) || false) return;", "if ((a < b || true) && (c == d) == (e < f) || false)\r\n{\r\n    return;\r\n}")]
         [InlineData(true, "x = ((Integer32)y) + (Real32)(-2) - -1;", "x = (Integer32)y + (Real32)(-2) - -1;")]
         // Literals of each constant type
         [InlineData(false, "Exit Function With Value Sum ( Integer32 -5, Integer64 5 )", "Exit Function With Value Sum ( -5, Integer64 5 )")]
@@ -109,6 +109,9 @@ namespace NorsaVia.Tests
         [InlineData(false, "Exit Loop\r\nIf True\r\n  Exit Loop", 31)]
         [InlineData(false, "Exit Function With Value Sum ( 1 )", 33)]
         [InlineData(false, "Set Variable x Lib To \"abc", 22)]
+        // A value where a condition is required
+        [InlineData(false, "If And ( Get Variable Flag ( Local ), True ) End If", 9)]
+        [InlineData(true, "if (Flag && true) { }", 4)]
         [InlineData(true, "x = (a + b;", 10)]
         [InlineData(true, "if (a < b < c) x = 1;", 10)]
         [InlineData(true, "x y = 1;", 4)]
