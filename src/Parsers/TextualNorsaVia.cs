@@ -34,6 +34,11 @@ namespace NorsaVia.Parsers
         /// </summary>
         static readonly string[] NumericTypes = { "Integer32", "Integer64", "Real32", "Real64" };
 
+        /// <summary>
+        /// The expressions a condition takes, as the graphical logical list offers them.
+        /// </summary>
+        static readonly string[] Logical = { "True", "False", "Equal", "Different", "Less", "LessOrEqual", "Greater", "GreaterOrEqual", "And", "Or" };
+
         #region Parse
         /// <summary>
         /// Appends one instruction, starting with its indentation and ending with no line break.
@@ -510,7 +515,7 @@ namespace NorsaVia.Parsers
             /// </summary>
             internal XElement Condition(int Start, XElement Expression)
                 {
-                if (!new[] { "True", "False", "Equal", "Different", "Less", "LessOrEqual", "Greater", "GreaterOrEqual", "And", "Or" }.Contains(Expression.Name.LocalName))
+                if (!Logical.Contains(Expression.Name.LocalName))
                     throw Error(Start);
                 return Expression;
                 }
