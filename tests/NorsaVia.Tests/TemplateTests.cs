@@ -66,7 +66,7 @@ namespace NorsaVia.Tests
 
             StringWriter W = new StringWriter();
             Translators.CSharp.Instruction.Translate(new Dictionary<string, ElementType> { { "Lib", ElementType.Library } }, new Dictionary<string, VariableInfo>(), "Lib", "F", 0, W, TryCatch);
-            Assert.Equal("// Guard\ntry\n{\n    while (true)\n    {\n        A = (A - (B * (C / (D % 2)))) + ((Int32)Lib.Get());\n        Lib.Log(A);\n"
+            Assert.Equal("// Guard\ntry\n{\n    while (true)\n    {\n        A = (A - (B * (C / (D % 2)))) + ((Int32)(Lib.Get()));\n        Lib.Log(A);\n"
                 + "        if ((A == null && A != B) || (A < B && A <= B) || (A > B && (A >= B || (true && false))))\n        {\n            break;\n        }\n"
                 + "        else\n        {\n            continue;\n        }\n    }\n}\n#pragma warning disable 168\ncatch (Exception Ex)\n#pragma warning restore 168\n"
                 + "{\n    return A;\n}\n", W.ToString().Replace("\r", ""));

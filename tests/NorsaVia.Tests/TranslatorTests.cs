@@ -187,6 +187,41 @@ namespace NorsaVia.Tests
             Assert.Equal(Language == "Java" ? Expected : Expected.Replace("\t", "    "), S);
         }
 
+        [Theory]
+        [InlineData("CSharp", "public const String Q = \"say \\\"hi\\\"\\\\\\n\";", "C = '\\'';")]
+        [InlineData("Java", "public static final String Q = \"say \\\"hi\\\"\\\\\\n\";", "C = '\\'';")]
+        public void TextAndCharacterLiteralsAreEscaped(string Language, string Constant, string Character)
+        {
+            XElement L = XElement.Parse("<Library><Variables><Constant ID='Q' Type='Text' Public='True' Value='say \"hi\"\\&#10;'/></Variables><Initialization><Variables/><Code/></Initialization><Functions/></Library>");
+            Action<string> Translate = Language == "Java" ? F => Translators.Java.Library.Translate(Types, Infos, "app", "Lib", L, F) : F => Translators.CSharp.Library.Translate(Types, Infos, "App", "Lib", L, F);
+            Assert.Contains(Constant, Generate(Translate, Language == "Java" ? "Lib.java" : "Lib.cs"));
+            Assert.Equal(Character + "\n", Statement(Language, 0, "<SetVariable Description='' Scope='' Variable='C'><Constant Type='Character' Value=\"'\"/></SetVariable>"));
+        }
+
+        [Theory]
+        [InlineData("CSharp", "X = A - (B - (C / (D / (E % (F % ((Int32)(G + H)))))));\nif ((true && false) == (A != B))\n")]
+        [InlineData("Java", "X = A - (B - (C / (D / (E % (F % (((Integer)(G + H)).intValue()))))));\nif ((true && false) == (A != B))\n")]
+        public void NestedOperandsKeepTheirGrouping(string Language, string Expected)
+        {
+            string Value = "<Cast Type='Integer32'><Sum><LeftExpression>" + Variable("G") + "</LeftExpression><RightExpression>" + Variable("H") + "</RightExpression></Sum></Cast>";
+            foreach (string[] Operation in new[] { new[] { "Remainder", "F" }, new[] { "Remainder", "E" }, new[] { "Divide", "D" }, new[] { "Divide", "C" }, new[] { "Subtract", "B" }, new[] { "Subtract", "A" } })
+                Value = "<" + Operation[0] + "><LeftExpression>" + Variable(Operation[1]) + "</LeftExpression><RightExpression>" + Value + "</RightExpression></" + Operation[0] + ">";
+            string Condition = "<Equal><LeftExpression><And><LeftCondition><True/></LeftCondition><RightCondition><False/></RightCondition></And></LeftExpression>"
+                + "<RightExpression><Different><LeftExpression>" + Variable("A") + "</LeftExpression><RightExpression>" + Variable("B") + "</RightExpression></Different></RightExpression></Equal>";
+            string S = Statement(Language, 0, "<SetVariable Description='' Scope='' Variable='X'>" + Value + "</SetVariable>")
+                + Statement(Language, 0, "<If Description=''><Condition>" + Condition + "</Condition><TruePath/><FalsePath/></If>");
+            Assert.StartsWith(Expected, S);
+        }
+
+        static string Variable(string Name) => "<GetVariable Scope='' Variable='" + Name + "'/>";
+
+        [Fact]
+        public void JavaSplitTakesTheSeparatorLiterally()
+        {
+            Assert.Equal("Parts = Line.split(java.util.regex.Pattern.quote(\"|\"), -1);\n", Statement("Java", 0,
+                "<SetVariable Description='' Scope='' Variable='Parts'><CallFunction Scope='Text Functions' Function='Split'>" + Variable("Line") + "<Constant Type='Text' Value='|'/></CallFunction></SetVariable>"));
+        }
+
         [Fact]
         public void NestedBlocksAreIndentedAndAnEmptyFalsePathHasNoElse()
         {

@@ -15,9 +15,7 @@ namespace NorsaVia.Translators.CSharp
 		{
 			switch (Expression.Attribute("Type").Value)
 			{
-				// The text is wrapped in quotes without escaping, so a value that contains quotes
-				// or backslashes yields invalid source.
-				case "Text": return "\"" + Expression.Attribute("Value").Value + "\"";
+				case "Text": return "\"" + ValueExpression.Escape(Expression.Attribute("Value").Value) + "\"";
 				// Parsing checks the range: for example, "200" for Integer8 throws an
 				// OverflowException instead of producing an invalid literal.
 				case "Integer8": return SByte.Parse(Expression.Attribute("Value").Value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);

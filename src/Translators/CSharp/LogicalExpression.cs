@@ -70,46 +70,61 @@ namespace NorsaVia.Translators.CSharp
 
         private static String TranslateEqual(Dictionary<String, ElementType> ElementsType, Dictionary<String, VariableInfo> VariablesInfo, String ScopeContext, String FunctionContext, XElement Condition)
         {
-            // Comparison operands are never bracketed. This works because arithmetic binds tighter
-            // than comparison in C#, and casts already carry their own brackets.
+            // Arithmetic operands need no brackets, since arithmetic binds tighter than comparison
+            // in C# and casts carry their own; TranslateOperand brackets a nested condition.
             XElement LeftEpression = Condition.Element("LeftExpression").Elements().First();
             XElement RightEpression = Condition.Element("RightExpression").Elements().First();
-            return Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, LeftEpression) + " == " + Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightEpression);
+            return TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, LeftEpression) + " == " + TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightEpression);
         }
 
         private static String TranslateDifferent(Dictionary<String, ElementType> ElementsType, Dictionary<String, VariableInfo> VariablesInfo, String ScopeContext, String FunctionContext, XElement Condition)
         {
             XElement LeftEpression = Condition.Element("LeftExpression").Elements().First();
             XElement RightEpression = Condition.Element("RightExpression").Elements().First();
-            return Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, LeftEpression) + " != " + Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightEpression);
+            return TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, LeftEpression) + " != " + TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightEpression);
         }
 
         private static String TranslateLess(Dictionary<String, ElementType> ElementsType, Dictionary<String, VariableInfo> VariablesInfo, String ScopeContext, String FunctionContext, XElement Condition)
         {
             XElement LeftEpression = Condition.Element("LeftExpression").Elements().First();
             XElement RightEpression = Condition.Element("RightExpression").Elements().First();
-            return Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, LeftEpression) + " < " + Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightEpression);
+            return TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, LeftEpression) + " < " + TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightEpression);
         }
 
         private static String TranslateLessOrEqual(Dictionary<String, ElementType> ElementsType, Dictionary<String, VariableInfo> VariablesInfo, String ScopeContext, String FunctionContext, XElement Condition)
         {
             XElement LeftEpression = Condition.Element("LeftExpression").Elements().First();
             XElement RightEpression = Condition.Element("RightExpression").Elements().First();
-            return Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, LeftEpression) + " <= " + Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightEpression);
+            return TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, LeftEpression) + " <= " + TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightEpression);
         }
 
         private static String TranslateGreater(Dictionary<String, ElementType> ElementsType, Dictionary<String, VariableInfo> VariablesInfo, String ScopeContext, String FunctionContext, XElement Condition)
         {
             XElement LeftEpression = Condition.Element("LeftExpression").Elements().First();
             XElement RightEpression = Condition.Element("RightExpression").Elements().First();
-            return Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, LeftEpression) + " > " + Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightEpression);
+            return TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, LeftEpression) + " > " + TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightEpression);
         }
 
         private static String TranslateGreaterOrEqual(Dictionary<String, ElementType> ElementsType, Dictionary<String, VariableInfo> VariablesInfo, String ScopeContext, String FunctionContext, XElement Condition)
         {
             XElement LeftEpression = Condition.Element("LeftExpression").Elements().First();
             XElement RightEpression = Condition.Element("RightExpression").Elements().First();
-            return Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, LeftEpression) + " >= " + Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightEpression);
+            return TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, LeftEpression) + " >= " + TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightEpression);
+        }
+
+        /// <summary>
+        /// A comparison or And/Or operand of a comparison is bracketed, since == and the others
+        /// bind tighter than &amp;&amp; and || and group from the left: a == (b &amp;&amp; c).
+        /// </summary>
+        private static String TranslateOperand(Dictionary<String, ElementType> ElementsType, Dictionary<String, VariableInfo> VariablesInfo, String ScopeContext, String FunctionContext, XElement Operand)
+        {
+            switch (Operand.Name.LocalName)
+            {
+                case "Equal": case "Different": case "Less": case "LessOrEqual": case "Greater": case "GreaterOrEqual": case "And": case "Or":
+                    return "(" + Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Operand) + ")";
+                default:
+                    return Translators.CSharp.ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Operand);
+            }
         }
 
         /// <summary>

@@ -67,12 +67,10 @@ namespace NorsaVia.Translators.CSharp
             switch (Expression.Attribute("Type").Value)
             {
                 case "Text":
-                    // The text is copied between quotes as it stands, with no escaping, so a quote
-                    // or backslash inside Value reaches the generated source unchanged.
-                    return "\"" + Expression.Attribute("Value").Value + "\"";
+                    return "\"" + Escape(Expression.Attribute("Value").Value) + "\"";
 
                 case "Character":
-                    return "'" + Expression.Attribute("Value").Value + "'";
+                    return "'" + Escape(Expression.Attribute("Value").Value) + "'";
 
                 case "Integer8":
                     return SByte.Parse(Expression.Attribute("Value").Value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
@@ -110,6 +108,14 @@ namespace NorsaVia.Translators.CSharp
         }
 
         /// <summary>
+        /// Escapes a Text or Character value for a C# literal: backslashes, quotes and line breaks.
+        /// </summary>
+        internal static String Escape(String Value)
+        {
+            return Value.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
+        }
+
+        /// <summary>
         /// Builds "scope.Variable". When Scope.Translate returns an empty string the bare variable
         /// name is used, so no leading dot is emitted.
         /// </summary>
@@ -125,13 +131,13 @@ namespace NorsaVia.Translators.CSharp
         }
 
         /// <summary>
-        /// Wraps both the cast and its operand in an outer pair of brackets, so "((T)x)" stays
-        /// intact whatever operator surrounds it. Only the first child element is used as the
-        /// operand.
+        /// Wraps both the cast and its operand in an outer pair of brackets, so "((T)(x))" stays
+        /// intact whatever operator surrounds it, and the operand in its own, so the cast takes
+        /// all of a + b or -1. Only the first child element is used as the operand.
         /// </summary>
         private static String TranslateCast(Dictionary<String, ElementType> ElementsType, Dictionary<String, VariableInfo> VariablesInfo, String ScopeContext, String FunctionContext, XElement Expression)
         {
-            return "((" + Type.Translate(Expression.Attribute("Type").Value) + ")" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ")";
+            return "((" + Type.Translate(Expression.Attribute("Type").Value) + ")(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + "))";
         }
 
         /// <summary>
@@ -208,8 +214,7 @@ namespace NorsaVia.Translators.CSharp
         /// <summary>
         /// A Sum or any other arithmetic operand gets brackets. The right side matters most:
         /// Subtract(a, Sum(b,c)) must give "a - (b + c)", because "a - b + c" would compute
-        /// something else. A nested Subtract is not bracketed, so Subtract(a, Subtract(b,c)) gives
-        /// "a - b - c".
+        /// something else, and Subtract(a, Subtract(b,c)) must give "a - (b - c)".
         /// </summary>
         private static String TranslateSubtract(Dictionary<String, ElementType> ElementsType, Dictionary<String, VariableInfo> VariablesInfo, String ScopeContext, String FunctionContext, XElement Expression)
         {
@@ -226,6 +231,7 @@ namespace NorsaVia.Translators.CSharp
 
             XElement RightExpression = Expression.Element("RightExpression").Elements().First();
             if ((RightExpression.Name.LocalName == "Sum")
+             || (RightExpression.Name.LocalName == "Subtract")
              || (RightExpression.Name.LocalName == "Multiply")
              || (RightExpression.Name.LocalName == "Divide")
              || (RightExpression.Name.LocalName == "Remainder"))
@@ -268,7 +274,7 @@ namespace NorsaVia.Translators.CSharp
 
         /// <summary>
         /// Any other arithmetic operand is bracketed. For example, Divide(a, Multiply(b,c)) gives
-        /// "a / (b * c)" rather than "a / b * c". A nested Divide is not bracketed.
+        /// "a / (b * c)" rather than "a / b * c". A nested Divide is bracketed on the right only.
         /// </summary>
         private static String TranslateDivide(Dictionary<String, ElementType> ElementsType, Dictionary<String, VariableInfo> VariablesInfo, String ScopeContext, String FunctionContext, XElement Expression)
         {
@@ -287,6 +293,7 @@ namespace NorsaVia.Translators.CSharp
             if ((RightExpression.Name.LocalName == "Sum")
              || (RightExpression.Name.LocalName == "Subtract")
              || (RightExpression.Name.LocalName == "Multiply")
+             || (RightExpression.Name.LocalName == "Divide")
              || (RightExpression.Name.LocalName == "Remainder"))
                 Result += "(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightExpression) + ")";
             else
@@ -296,8 +303,8 @@ namespace NorsaVia.Translators.CSharp
         }
 
         /// <summary>
-        /// The same rule as Divide: a Sum, Subtract, Multiply or Divide operand is bracketed, but a
-        /// nested Remainder is not.
+        /// The same rule as Divide: a Sum, Subtract, Multiply or Divide operand is bracketed, and a
+        /// nested Remainder on the right only.
         /// </summary>
         private static String TranslateRemainder(Dictionary<String, ElementType> ElementsType, Dictionary<String, VariableInfo> VariablesInfo, String ScopeContext, String FunctionContext, XElement Expression)
         {
@@ -316,7 +323,8 @@ namespace NorsaVia.Translators.CSharp
             if ((RightExpression.Name.LocalName == "Sum")
              || (RightExpression.Name.LocalName == "Subtract")
              || (RightExpression.Name.LocalName == "Multiply")
-             || (RightExpression.Name.LocalName == "Divide"))
+             || (RightExpression.Name.LocalName == "Divide")
+             || (RightExpression.Name.LocalName == "Remainder"))
                 Result += "(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightExpression) + ")";
             else
                 Result += Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, RightExpression);

@@ -21,8 +21,9 @@ namespace NorsaVia.Translators.Java
             TextWriter O;
 
             // The false argument overwrites any earlier output, so regenerating replaces the file
-            // instead of appending to it.
-            O = new StreamWriter(OutputPath + "I" + File + ".java", false);
+            // instead of appending to it. Each using declaration closes its file if the translation
+            // throws.
+            using TextWriter InterfaceFile = O = new StreamWriter(OutputPath + "I" + File + ".java", false);
             O.WriteLine("package " + Namespace + ";");
             O.WriteLine();
             O.WriteLine("import java.lang.*;");
@@ -63,7 +64,7 @@ namespace NorsaVia.Translators.Java
             O.Flush();
             O.Close();
 
-            O = new StreamWriter(OutputPath + File + ".java", false);
+            using TextWriter ClassFile = O = new StreamWriter(OutputPath + File + ".java", false);
             O.WriteLine("package " + Namespace + ";");
             O.WriteLine();
             O.WriteLine("import java.lang.*;");

@@ -178,8 +178,9 @@ namespace NorsaVia.Translators.Java
 
                 case @"Split":
                     // Passing -1 as the limit makes Java's split keep trailing empty strings. For
-                    // example, "a,b,," split on "," gives four elements instead of two.
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".split(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ", -1)";
+                    // example, "a,b,," split on "," gives four elements instead of two. The
+                    // separator is quoted, since split reads it as a regular expression.
+                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".split(java.util.regex.Pattern.quote(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + "), -1)";
 
                 case @"ConvertToUpperCase":
                     return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".toUpperCase()";

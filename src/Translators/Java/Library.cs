@@ -18,11 +18,10 @@ namespace NorsaVia.Translators.Java
         /// </summary>
         static public void Translate(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string Namespace, string File, XElement Library, string OutputPath)
         {
-            TextWriter O;
             XElement Initialization = Library.Element("Initialization");
             bool HasInitialization = Initialization.Element("Variables").HasElements || Initialization.Element("Code").HasElements;
 
-            O = new StreamWriter(OutputPath + File + ".java", false);
+            using TextWriter O = new StreamWriter(OutputPath + File + ".java", false);
             O.WriteLine("package " + Namespace + ";");
             O.WriteLine();
             O.WriteLine("import java.lang.*;");

@@ -15,9 +15,7 @@ namespace NorsaVia.Translators.Java
             switch (Expression.Attribute("Type").Value)
             {
                 case "Text":
-                    // The value is wrapped in quotes as it stands, with no escaping, so quotes or
-                    // backslashes in it go straight into the Java source.
-                    return "\"" + Expression.Attribute("Value").Value + "\"";
+                    return "\"" + ValueExpression.Escape(Expression.Attribute("Value").Value) + "\"";
                 case "Integer8":
                     // Parsing at the declared width rejects out-of-range input, for example "200"
                     // for Integer8 throws OverflowException.

@@ -48,45 +48,59 @@ namespace NorsaVia.Translators.Java
         private static string TranslateEqual(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string ScopeContext, string FunctionContext, XElement Condition)
         {
             // Comparison operands go through ValueExpression, so they can be any value, including
-            // a nested condition; no brackets are added around them.
-            return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("LeftExpression").Elements().First()) +
+            // a nested condition, which TranslateOperand brackets.
+            return TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("LeftExpression").Elements().First()) +
                    " == " +
-                   ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("RightExpression").Elements().First());
+                   TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("RightExpression").Elements().First());
         }
 
         private static string TranslateDifferent(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string ScopeContext, string FunctionContext, XElement Condition)
         {
-            return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("LeftExpression").Elements().First()) +
+            return TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("LeftExpression").Elements().First()) +
                    " != " +
-                   ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("RightExpression").Elements().First());
+                   TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("RightExpression").Elements().First());
         }
 
         private static string TranslateLess(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string ScopeContext, string FunctionContext, XElement Condition)
         {
-            return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("LeftExpression").Elements().First()) +
+            return TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("LeftExpression").Elements().First()) +
                    " < " +
-                   ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("RightExpression").Elements().First());
+                   TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("RightExpression").Elements().First());
         }
 
         private static string TranslateLessOrEqual(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string ScopeContext, string FunctionContext, XElement Condition)
         {
-            return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("LeftExpression").Elements().First()) +
+            return TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("LeftExpression").Elements().First()) +
                    " <= " +
-                   ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("RightExpression").Elements().First());
+                   TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("RightExpression").Elements().First());
         }
 
         private static string TranslateGreater(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string ScopeContext, string FunctionContext, XElement Condition)
         {
-            return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("LeftExpression").Elements().First()) +
+            return TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("LeftExpression").Elements().First()) +
                    " > " +
-                   ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("RightExpression").Elements().First());
+                   TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("RightExpression").Elements().First());
         }
 
         private static string TranslateGreaterOrEqual(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string ScopeContext, string FunctionContext, XElement Condition)
         {
-            return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("LeftExpression").Elements().First()) +
+            return TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("LeftExpression").Elements().First()) +
                    " >= " +
-                   ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("RightExpression").Elements().First());
+                   TranslateOperand(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Condition.Element("RightExpression").Elements().First());
+        }
+
+        /// <summary>
+        /// A comparison or And/Or operand of a comparison is bracketed, since == and the others
+        /// bind tighter than &amp;&amp; and || and group from the left: a == (b &amp;&amp; c).
+        /// </summary>
+        private static string TranslateOperand(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string ScopeContext, string FunctionContext, XElement Operand)
+        {
+            switch (Operand.Name.LocalName)
+            {
+                case "Equal": case "Different": case "Less": case "LessOrEqual": case "Greater": case "GreaterOrEqual": case "And": case "Or":
+                    return "(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Operand) + ")";
+                default: return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Operand);
+            }
         }
 
         /// <summary>

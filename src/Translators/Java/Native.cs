@@ -18,9 +18,7 @@ namespace NorsaVia.Translators.Java
         /// </summary>
         static public void Translate(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string Namespace, string File, XElement Native, string OutputPath)
         {
-            TextWriter O;
-
-            O = new StreamWriter(OutputPath + "I" + File + ".java", false);
+            using TextWriter O = new StreamWriter(OutputPath + "I" + File + ".java", false);
             O.WriteLine("package " + Namespace + ";");
             O.WriteLine();
             O.WriteLine("import java.lang.*;");

@@ -40,15 +40,15 @@ namespace NorsaVia.Translators.Java
         }
 
         /// <summary>
-        /// Text and Character values are wrapped in quotes as they stand, with no escaping, so a
-        /// quote or backslash inside Value reaches the Java source unchanged.
+        /// Text and Character values are wrapped in quotes, their backslashes, quotes and line
+        /// breaks escaped.
         /// </summary>
         private static string TranslateConstant(XElement Expression)
         {
             switch (Expression.Attribute("Type").Value)
             {
-                case "Text": return "\"" + Expression.Attribute("Value").Value + "\"";
-                case "Character": return "'" + Expression.Attribute("Value").Value + "'";
+                case "Text": return "\"" + Escape(Expression.Attribute("Value").Value) + "\"";
+                case "Character": return "'" + Escape(Expression.Attribute("Value").Value) + "'";
                 // Numbers are parsed and printed back with the invariant culture, so the decimal
                 // point is always "." whatever the machine locale; a value that does not parse
                 // throws here.
@@ -64,6 +64,14 @@ namespace NorsaVia.Translators.Java
             }
         }
 
+        /// <summary>
+        /// Escapes a Text or Character value for a Java literal: backslashes, quotes and line breaks.
+        /// </summary>
+        internal static string Escape(string Value)
+        {
+            return Value.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
+        }
+
         private static string TranslateGetVariable(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string ScopeContext, string FunctionContext, XElement Expression)
         {
             // An empty scope means a plain local name; otherwise the variable is qualified, e.g.
@@ -77,7 +85,8 @@ namespace NorsaVia.Translators.Java
         }
 
         /// <summary>
-        /// Only the first child element is cast; any further children are ignored.
+        /// Only the first child element is cast; any further children are ignored. The operand is
+        /// bracketed, so the cast takes all of a + b or -1.
         /// </summary>
         private static string TranslateCast(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string ScopeContext, string FunctionContext, XElement Expression)
         {
@@ -85,19 +94,19 @@ namespace NorsaVia.Translators.Java
             switch (Type)
             {
                 // Primitive targets are reached by casting to the wrapper class and unboxing, e.g.
-                // Integer32 gives (((Integer)v).intValue()); the outer brackets let the result sit
+                // Integer32 gives (((Integer)(v)).intValue()); the outer brackets let the result sit
                 // safely inside a larger expression.
-                case "Character": return "(((Character)" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ").charValue())";
-                case "TrueFalse": return "(((Boolean)" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ").booleanValue())";
-                case "Integer8": return "(((Byte)" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ").byteValue())";
-                case "Integer16": return "(((Short)" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ").shortValue())";
-                case "Integer32": return "(((Integer)" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ").intValue())";
-                case "Integer64": return "(((Long)" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ").longValue())";
-                case "Real32": return "(((Float)" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ").floatValue())";
-                case "Real64": return "(((Double)" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ").doubleValue())";
+                case "Character": return "(((Character)(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ")).charValue())";
+                case "TrueFalse": return "(((Boolean)(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ")).booleanValue())";
+                case "Integer8": return "(((Byte)(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ")).byteValue())";
+                case "Integer16": return "(((Short)(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ")).shortValue())";
+                case "Integer32": return "(((Integer)(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ")).intValue())";
+                case "Integer64": return "(((Long)(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ")).longValue())";
+                case "Real32": return "(((Float)(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ")).floatValue())";
+                case "Real64": return "(((Double)(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ")).doubleValue())";
                 // Any other type is cast straight to its Java name as mapped by Type.Translate,
-                // e.g. an unknown name N becomes ((IN)v).
-                default: return "((" + Translators.Java.Type.Translate(Expression.Attribute("Type").Value) + ")" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ")";
+                // e.g. an unknown name N becomes ((IN)(v)).
+                default: return "((" + Translators.Java.Type.Translate(Expression.Attribute("Type").Value) + ")(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + "))";
             }
         }
 
@@ -139,7 +148,8 @@ namespace NorsaVia.Translators.Java
         /// <summary>
         /// Each arithmetic translator brackets an operand whenever it is any other arithmetic
         /// operation, even where Java precedence would not need it; this keeps Subtract and Divide
-        /// right operands correct, e.g. a - (b + c) and a / (b * c).
+        /// right operands correct, e.g. a - (b + c) and a / (b * c). A right operand of Subtract,
+        /// Divide or Remainder is bracketed when it is of the same kind too: a - (b - c).
         /// </summary>
         private static string TranslateSum(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string ScopeContext, string FunctionContext, XElement Expression)
         {
@@ -170,9 +180,8 @@ namespace NorsaVia.Translators.Java
                 Result = Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Aux);
             Result += " - ";
             Aux = Expression.Element("RightExpression").Elements().First();
-            // A Subtract right operand that is itself a Subtract is not bracketed, so a - (b - c)
-            // comes out as a - b - c.
-            if (Aux.Name.LocalName == "Sum" || Aux.Name.LocalName == "Multiply" || Aux.Name.LocalName == "Divide" || Aux.Name.LocalName == "Remainder")
+            // A Subtract right operand that is itself a Subtract is bracketed too: a - (b - c).
+            if (Aux.Name.LocalName == "Sum" || Aux.Name.LocalName == "Subtract" || Aux.Name.LocalName == "Multiply" || Aux.Name.LocalName == "Divide" || Aux.Name.LocalName == "Remainder")
                 Result += "(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Aux) + ")";
             else
                 Result += Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Aux);
@@ -206,9 +215,8 @@ namespace NorsaVia.Translators.Java
                 Result = Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Aux);
             Result += " / ";
             Aux = Expression.Element("RightExpression").Elements().First();
-            // A Divide right operand that is itself a Divide is not bracketed, so a / (b / c)
-            // comes out as a / b / c.
-            if (Aux.Name.LocalName == "Sum" || Aux.Name.LocalName == "Subtract" || Aux.Name.LocalName == "Multiply" || Aux.Name.LocalName == "Remainder")
+            // A Divide right operand that is itself a Divide is bracketed too: a / (b / c).
+            if (Aux.Name.LocalName == "Sum" || Aux.Name.LocalName == "Subtract" || Aux.Name.LocalName == "Multiply" || Aux.Name.LocalName == "Divide" || Aux.Name.LocalName == "Remainder")
                 Result += "(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Aux) + ")";
             else
                 Result += Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Aux);
@@ -225,7 +233,7 @@ namespace NorsaVia.Translators.Java
                 Result = Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Aux);
             Result += " % ";
             Aux = Expression.Element("RightExpression").Elements().First();
-            if (Aux.Name.LocalName == "Sum" || Aux.Name.LocalName == "Subtract" || Aux.Name.LocalName == "Multiply" || Aux.Name.LocalName == "Divide")
+            if (Aux.Name.LocalName == "Sum" || Aux.Name.LocalName == "Subtract" || Aux.Name.LocalName == "Multiply" || Aux.Name.LocalName == "Divide" || Aux.Name.LocalName == "Remainder")
                 Result += "(" + Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Aux) + ")";
             else
                 Result += Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Aux);
