@@ -362,8 +362,9 @@ namespace NorsaVia.Parsers
                         foreach (CodeEditorElement UndefinedInstruction in CEE.EnumerateTruePathInstructions())
                             Container.Add(UnparseInstruction(UndefinedInstruction));
                         // Unparsing an If looks up a FalsePath element in its stored XElement and
-                        // uses it in the same way as TruePath.
+                        // uses it in the same way as TruePath; one that reading did without is added.
                         Container = OldElements.Element("FalsePath");
+                        if (Container == null) OldElements.Add(Container = new XElement("FalsePath"));
                         Container.Elements().Remove();
                         foreach (CodeEditorElement UndefinedInstruction in CEE.EnumerateFalsePathInstructions())
                             Container.Add(UnparseInstruction(UndefinedInstruction));
@@ -384,8 +385,9 @@ namespace NorsaVia.Parsers
                         foreach (CodeEditorElement UndefinedInstruction in CEE.EnumerateTryInstructions())
                             Container.Add(UnparseInstruction(UndefinedInstruction));
                         // Unparsing a TryCatch looks up a Catch element in its stored XElement and
-                        // uses it in the same way as Try.
+                        // uses it in the same way as Try; one that reading did without is added.
                         Container = OldElements.Element("Catch");
+                        if (Container == null) OldElements.Add(Container = new XElement("Catch"));
                         Container.Elements().Remove();
                         foreach (CodeEditorElement UndefinedInstruction in CEE.EnumerateCatchInstructions())
                             Container.Add(UnparseInstruction(UndefinedInstruction));

@@ -65,7 +65,7 @@ namespace NorsaVia.Parsers
                 case "If":
                     Builder.Append("if (" + ParseExpression(Instruction.Element("Condition").Elements().First(), 0) + ")");
                     ParseBlock(Builder, Indent, Instruction.Element("TruePath"));
-                    if (Instruction.Element("FalsePath").HasElements)
+                    if (Instruction.Elements("FalsePath").Elements().Any())
                         {
                         Builder.Append("\r\n" + Pad + "else");
                         ParseBlock(Builder, Indent, Instruction.Element("FalsePath"));
@@ -79,7 +79,7 @@ namespace NorsaVia.Parsers
                     Builder.Append("try");
                     ParseBlock(Builder, Indent, Instruction.Element("Try"));
                     Builder.Append("\r\n" + Pad + "catch");
-                    ParseBlock(Builder, Indent, Instruction.Element("Catch"));
+                    ParseBlock(Builder, Indent, Instruction.Element("Catch") ?? new XElement("Catch"));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("'" + Instruction.Name.LocalName + "' is not a recognized instruction.");

@@ -71,7 +71,7 @@ namespace NorsaVia.Parsers
                 case "If":
                     Builder.Append("If " + ParseExpression(Instruction.Element("Condition").Elements().First()));
                     ParseBlock(Builder, Indent, Instruction.Element("TruePath"));
-                    if (Instruction.Element("FalsePath").HasElements)
+                    if (Instruction.Elements("FalsePath").Elements().Any())
                         {
                         Builder.Append("\r\n" + Pad + "Else");
                         ParseBlock(Builder, Indent, Instruction.Element("FalsePath"));
@@ -87,7 +87,7 @@ namespace NorsaVia.Parsers
                     Builder.Append("Try");
                     ParseBlock(Builder, Indent, Instruction.Element("Try"));
                     Builder.Append("\r\n" + Pad + "Catch");
-                    ParseBlock(Builder, Indent, Instruction.Element("Catch"));
+                    ParseBlock(Builder, Indent, Instruction.Element("Catch") ?? new XElement("Catch"));
                     Builder.Append("\r\n" + Pad + "End Try");
                     break;
                 default:

@@ -321,9 +321,9 @@ namespace NorsaVia.Utils
 				{
 					return Discover.GetKnownScopeFunctions(Scope);
 				}
-				// Replace removes every occurrence of " Functions", not just the suffix. A file
-				// whose own name contains " Functions" resolves to the wrong path.
-				xmlScope = FileBroker.PeekFile(NorsaViaWindow.InputFolder + "\\" + Scope.Replace(" Functions", "") + ".xml");
+				// Only the " Functions" suffix is cut off, so a file whose own name contains it keeps
+				// its path.
+				xmlScope = FileBroker.PeekFile(NorsaViaWindow.InputFolder + "\\" + Scope.Substring(0, Scope.Length - " Functions".Length) + ".xml");
 				SearchInSequences = false;
 			}
 			else if (Scope == "View")
@@ -397,7 +397,7 @@ namespace NorsaVia.Utils
 				{
 					return Discover.GetKnownScopeFunctionParameters(Scope, Function);
 				}
-				item = Scope.Replace(" Functions", "");
+				item = Scope.Substring(0, Scope.Length - " Functions".Length);
 				xmlScope = FileBroker.PeekFile(NorsaViaWindow.InputFolder + "\\" + item + ".xml");
 				SearchInSequences = false;
 			}

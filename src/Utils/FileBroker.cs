@@ -56,8 +56,17 @@ namespace NorsaVia.Utils
                 // which RequestFile turns into null for one specific HRESULT.
                 FileStream = System.IO.File.Open(FileName, FileMode.Open, FileAccess.ReadWrite, FileShare.Read);
                 // The XML is parsed from the locked stream itself, so the document matches what
-                // was locked. SetLineInfo keeps line positions on the elements.
-                File = XElement.Load(FileStream, LoadOptions.SetLineInfo);
+                // was locked. SetLineInfo keeps line positions on the elements. A file that does not
+                // parse is closed before the exception reaches RequestFile's caller.
+                try
+                {
+                    File = XElement.Load(FileStream, LoadOptions.SetLineInfo);
+                }
+                catch
+                {
+                    FileStream.Dispose();
+                    throw;
+                }
             }
             /// <summary>
             /// Writes the document back through the request's own stream, so its holders go on
@@ -187,7 +196,8 @@ namespace NorsaVia.Utils
             }
             // Problems while reading the schema itself are ignored by the empty handler and do not
             // add to the count.
-            xmldoc.Schemas.Add(XmlSchema.Read(Application.GetResourceStream(new Uri("/Resources/Schema.xsd", UriKind.Relative)).Stream,
+            using (Stream Schema = Application.GetResourceStream(new Uri("/Resources/Schema.xsd", UriKind.Relative)).Stream)
+                xmldoc.Schemas.Add(XmlSchema.Read(Schema,
                         new ValidationEventHandler((object o, ValidationEventArgs e) => {; })));
             // The counter is a static shared by both validate methods, so it is reset before each
             // run. Validate calls the callback once per error or warning, so 3 errors and 1
@@ -237,7 +247,8 @@ namespace NorsaVia.Utils
                 ms = null;
             }
             // The only difference from Validate is the schema resource loaded here.
-            xmldoc.Schemas.Add(XmlSchema.Read(Application.GetResourceStream(new Uri("/Resources/ProjectFileSchema.xsd", UriKind.Relative)).Stream,
+            using (Stream Schema = Application.GetResourceStream(new Uri("/Resources/ProjectFileSchema.xsd", UriKind.Relative)).Stream)
+                xmldoc.Schemas.Add(XmlSchema.Read(Schema,
                         new ValidationEventHandler((object o, ValidationEventArgs e) => { ; })));
             ValidationErrors = 0;
             xmldoc.Validate(new ValidationEventHandler(ValidationCallBack));

@@ -203,7 +203,7 @@ namespace NorsaVia.Utils
 				// rather than a value expression. Only the first child of Condition is checked.
 				NorsaVia.Utils.Validate.LogicalExpression.Validate( OCLValidationErros, Prefix + " / Condition", ElementsType, VariablesInfo, FunctionsInfo, ScopeContext, FunctionContext, Instruction.Element( "Condition" ).Elements().First(), false );
 				{ int Count = 1; foreach( XElement I in Instruction.Element( "TruePath" ).Elements() ) { Validate( OCLValidationErros, Prefix + " / True Path / Instruction " + Count, ElementsType, VariablesInfo, FunctionsInfo, ScopeContext, FunctionContext, I ); Count++; } }
-				{ int Count = 1; foreach( XElement I in Instruction.Element( "FalsePath" ).Elements() ) { Validate( OCLValidationErros, Prefix + " / False Path / Instruction " + Count, ElementsType, VariablesInfo, FunctionsInfo, ScopeContext, FunctionContext, I ); Count++; } }
+				{ int Count = 1; foreach( XElement I in Instruction.Elements( "FalsePath" ).Elements() ) { Validate( OCLValidationErros, Prefix + " / False Path / Instruction " + Count, ElementsType, VariablesInfo, FunctionsInfo, ScopeContext, FunctionContext, I ); Count++; } }
 			}
 
 			private static void ValidateLoop( OneColumnList OCLValidationErros, string Prefix, Dictionary<string,ElementType> ElementsType, Dictionary<string,VariableInfo> VariablesInfo, Dictionary<string,FunctionInfo> FunctionsInfo, string ScopeContext, string FunctionContext, XElement Instruction )
@@ -328,7 +328,7 @@ namespace NorsaVia.Utils
 			private static void ValidateTryCatch( OneColumnList OCLValidationErros, string Prefix, Dictionary<string,ElementType> ElementsType, Dictionary<string,VariableInfo> VariablesInfo, Dictionary<string,FunctionInfo> FunctionsInfo, string ScopeContext, string FunctionContext, XElement Instruction )
 			{
 				{ int Count = 1; foreach( XElement I in Instruction.Element( "Try" ).Elements() ) { Validate( OCLValidationErros, Prefix + " / Try / Instruction " + Count, ElementsType, VariablesInfo, FunctionsInfo, ScopeContext, FunctionContext, I ); Count++; } }
-				{ int Count = 1; foreach( XElement I in Instruction.Element( "Catch" ).Elements() ) { Validate( OCLValidationErros, Prefix + " / Catch / Instruction " + Count, ElementsType, VariablesInfo, FunctionsInfo, ScopeContext, FunctionContext, I ); Count++; } }
+				{ int Count = 1; foreach( XElement I in Instruction.Elements( "Catch" ).Elements() ) { Validate( OCLValidationErros, Prefix + " / Catch / Instruction " + Count, ElementsType, VariablesInfo, FunctionsInfo, ScopeContext, FunctionContext, I ); Count++; } }
 			}
 		}
 

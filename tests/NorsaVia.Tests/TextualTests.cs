@@ -105,6 +105,14 @@ namespace NorsaVia.Tests
         }
 
         [Theory]
+        [InlineData(false, "If True\r\nEnd If\r\n\r\nTry\r\nCatch\r\nEnd Try")]
+        [InlineData(true, "if (true)\r\n{\r\n}\r\n\r\ntry\r\n{\r\n}\r\ncatch\r\n{\r\n}")]
+        public void IfWithoutFalsePathAndTryWithoutCatchAreShown(bool CSharp, string Shown)
+        {
+            Assert.Equal(Shown, Show(XElement.Parse("<Code><If Description=''><Condition><True/></Condition><TruePath/></If><TryCatch Description=''><Try/></TryCatch></Code>"), CSharp));
+        }
+
+        [Theory]
         [InlineData(false, "Set Variable x ( Global ) To 1", 15)]
         [InlineData(false, "Exit Loop\r\nIf True\r\n  Exit Loop", 31)]
         [InlineData(false, "Exit Function With Value Sum ( 1 )", 33)]

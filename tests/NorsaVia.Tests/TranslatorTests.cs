@@ -223,6 +223,12 @@ namespace NorsaVia.Tests
         }
 
         [Fact]
+        public void JavaTryWithoutCatchHasAnEmptyHandler()
+        {
+            Assert.Equal("try\n{\n}\ncatch (Exception Ex)\n{\n}\n", Statement("Java", 0, "<TryCatch Description=''><Try/></TryCatch>"));
+        }
+
+        [Fact]
         public void NestedBlocksAreIndentedAndAnEmptyFalsePathHasNoElse()
         {
             const string Xml = @"<TryCatch Description='Guard. Then retry.'>

@@ -70,7 +70,7 @@ namespace NorsaVia.Translators.Java
                     O.WriteLine(Indent + "try");
                     TranslateBlock(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Depth, O, Instruction.Element("Try"));
                     O.WriteLine(Indent + "catch (Exception Ex)");
-                    TranslateBlock(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Depth, O, Instruction.Element("Catch"));
+                    TranslateBlock(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Depth, O, Instruction.Element("Catch") ?? new XElement("Catch"));
                     break;
                 default:
                     throw new ArgumentException("Atributo inválido para Instruction/Nome!");
