@@ -83,6 +83,11 @@ namespace NorsaVia.Editors
         /// </summary>
         private void Persist()
         {
+            if (((ComboBox)PLDetalhes.GetProperty("Code View")).SelectedIndex == -1)
+            {
+                NorsaVia.Utils.NorsaViaMessageBox.ShowEditorValidationError("The 'Code View' property must be specified.");
+                return;
+            }
             NorsaViaWindow.ConfigXML.Attribute("CodeView").Value = (string)((ComboBox)PLDetalhes.GetProperty("Code View")).SelectedItem;
             ADPW.PersistConfiguration();
         }

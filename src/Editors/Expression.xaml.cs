@@ -638,7 +638,15 @@ namespace NorsaVia.Editors
                                     break;
 
                                 default:
-                                    throw new ArgumentOutOfRangeException("'" + Expr + "' is not a recognized expression.");
+                                    // An expression without properties is built from its template,
+                                    // named as Expr without spaces, and attached at the join.
+                                    EEE = Graphical.ParseValueExpression(ScopeContext, FunctionContext, EEC, CEEE, XElement.Load(Application.GetResourceStream(new Uri("/Resources/" + Expr.Replace(" ", "") + ".xml", UriKind.Relative)).Stream));
+                                    CEEE.Set(EEJ, EEE);
+                                    EEC = null;
+                                    CEEE = null;
+                                    EEJ = null;
+                                    CW.Close(this);
+                                    break;
                             }
                             // Ends the outer Confirm case; every valid inner path has already
                             // closed the dialog or returned.

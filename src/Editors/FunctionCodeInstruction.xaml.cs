@@ -1673,6 +1673,12 @@ namespace NorsaVia.Editors
 
                 case "Call Function":
 
+                    // Either change replaces the parameter expressions, so their selection and
+                    // its Edit and Remove buttons go with them.
+                    CurrentExpressionItem = null;
+                    BEEdit.Visibility = Visibility.Collapsed;
+                    BERemove.Visibility = Visibility.Collapsed;
+
                     switch (PropertyName)
                     {
                         case "Scope":

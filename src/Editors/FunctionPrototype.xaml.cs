@@ -138,10 +138,9 @@ namespace NorsaVia.Editors
                             if (ReadOnly) { NorsaViaMessageBox.ShowFileIsReadOnlyAtThisTime(); return; }
                             if (OCLI != null)
                             {
-                                // A child with this ID must exist in the live function. When IDs
-                                // repeat, only the first match is removed.
-                                string ID = ((XElement)CurrentParameterItem.ObjectData).Attribute("ID").Value;
-                                ((XElement)OCLI.ObjectData).Elements().FirstOrDefault(E => E.Attribute("ID").Value == ID).Remove();
+                                // The item holds the live function's own parameter element, so
+                                // the one selected goes even when IDs repeat.
+                                ((XElement)CurrentParameterItem.ObjectData).Remove();
                             }
                             OCLParameters.RemoveItem(CurrentParameterItem);
                             // With the selection gone, Edit and Remove are hidden until another

@@ -55,7 +55,9 @@ namespace NorsaVia.Editors
                             }
                             // The template is loaded before AddBehavior, so a failed resource read
                             // throws before any tree item is added.
-                            XElement xElem = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Behavior.xml", UriKind.Relative)).Stream);
+                            XElement xElem;
+                            using (Stream Template = Application.GetResourceStream(new Uri("/Resources/Behavior.xml", UriKind.Relative)).Stream)
+                                xElem = XElement.Load(Template);
                             TreeItem newItem = ADPW.AddBehavior(((TextBox)PLDetalhes.GetProperty("Name")).Text);
                             // ObjectData holds the behavior's file path; the file must exist
                             // before OpenOrActivateBehavior reads it.

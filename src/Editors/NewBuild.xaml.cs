@@ -73,7 +73,9 @@ namespace NorsaVia.Editors
                             }
                             // The template must already have ID, Folder, Platform and Namespace
                             // attributes, because only their values are set here.
-                            XElement Build = XElement.Load(Application.GetResourceStream(new System.Uri("/Resources/Build.xml", System.UriKind.Relative)).Stream);
+                            XElement Build;
+                            using (System.IO.Stream Template = Application.GetResourceStream(new System.Uri("/Resources/Build.xml", System.UriKind.Relative)).Stream)
+                                Build = XElement.Load(Template);
                             Build.Attribute("ID").Value = ((TextBox)PLDetalhes.GetProperty("ID")).Text;
                             Build.Attribute("Folder").Value = ((TextBox)PLDetalhes.GetProperty("Folder")).Text;
                             Build.Attribute("Platform").Value = (string)((ComboBox)PLDetalhes.GetProperty("Platform")).SelectedItem;

@@ -63,7 +63,9 @@ namespace NorsaVia.Editors
 							{
 								// The template loads before the item is added, so a failed load
 								// leaves the tree unchanged.
-								XElement XEl = XElement.Load(Application.GetResourceStream(new Uri("/Resources/External.xml", UriKind.Relative)).Stream);
+								XElement XEl;
+								using (Stream Template = Application.GetResourceStream(new Uri("/Resources/External.xml", UriKind.Relative)).Stream)
+									XEl = XElement.Load(Template);
 								TreeItem TI = ADPW.AddExternal(((TextBox)PLDetalhes.GetProperty("Name")).Text);
 								// The file path comes from the new tree item, so the item must
 								// exist before saving.

@@ -63,7 +63,9 @@ namespace NorsaVia.Editors
 							{
 								// Loading the template first means a failed load adds no library
 								// to the tree.
-								XElement XEl = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Library.xml", UriKind.Relative)).Stream);
+								XElement XEl;
+								using (Stream Template = Application.GetResourceStream(new Uri("/Resources/Library.xml", UriKind.Relative)).Stream)
+									XEl = XElement.Load(Template);
 								TreeItem TI = ADPW.AddLibrary(((TextBox)PLDetalhes.GetProperty("Name")).Text);
 								// AddLibrary supplies the target path in ObjectData, so it must
 								// run before the save.

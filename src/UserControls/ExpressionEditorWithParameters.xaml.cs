@@ -302,12 +302,16 @@ namespace NorsaVia.UserControls
                         foreach (var B in Separators)
                         {
                             B.Background = new SolidColorBrush(Color.FromRgb(240, 240, 240));
+                            B.Cursor = Cursors.Hand;
                         }
 
                         foreach (var P in RowParameters)
                         {
                             P.B.Background = new SolidColorBrush(Color.FromRgb(240, 240, 240));
+                            P.B.Cursor = Cursors.Hand;
                         }
+
+                        BDescription.Cursor = Cursors.Hand;
                     }
                 }    
             }

@@ -94,6 +94,8 @@ namespace NorsaVia.UserControls
             CBValue.Margin=new Thickness(0,5,5,5);
             CBValue.Height = 22;
             CBValue.ItemsSource = Values;
+            // The items' Content is their value, so Value selects the item that shows it.
+            CBValue.SelectedValuePath = "Content";
             CBValue.SelectedValue = Value;
             BValue.Child = CBValue;
 
@@ -270,7 +272,18 @@ namespace NorsaVia.UserControls
             {
                 if (PLI.Caption == Caption)
                 {
-                    ((TextBox)PLI.Value.Child).Text = Value;
+                    if (PLI.Value.Child is TextBox)
+                    {
+                        ((TextBox)PLI.Value.Child).Text = Value;
+                    }
+                    else if (PLI.Value.Child is ComboBox)
+                    {
+                        ((ComboBox)PLI.Value.Child).SelectedValue = Value;
+                    }
+                    else if (PLI.Value.Child is CheckBox)
+                    {
+                        ((CheckBox)PLI.Value.Child).IsChecked = Value == "True";
+                    }
                     break;
                 }
             }
@@ -343,7 +356,7 @@ namespace NorsaVia.UserControls
                 // to 38.
                 SBScroller.Maximum = PropertiesHeight - ActualHeight;
                 SBScroller.Value = 0;
-                SBScroller.ViewportSize = PropertiesHeight;
+                SBScroller.ViewportSize = ActualHeight;
             }
             else
             {
@@ -447,9 +460,9 @@ namespace NorsaVia.UserControls
                 ComboBox CB = (ComboBox)sender;
                 if (valueChanged != null)
                 {
-                    // Cast to string throws if the combo box holds ComboBoxItem objects, as the
-                    // ComboBoxItem[] overload allows.
-                    valueChanged((string)CB.Tag, (string)CB.SelectedItem);
+                    // SelectedValue is the item itself for a list of strings and the item's Content
+                    // for the ComboBoxItem[] overload.
+                    valueChanged((string)CB.Tag, CB.SelectedValue);
                 }
             }
         }

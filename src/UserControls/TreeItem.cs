@@ -181,20 +181,22 @@ namespace NorsaVia.UserControls
         }
 
         /// <summary>
-        /// The expanded state is read from the child panel's visibility, not from IsExpanded.
-        /// Handled stops the click from routing on to ancestor elements.
+        /// The expanded state is read from the child panel's visibility; IsExpanded follows it, so
+        /// SetStyle picks the matching label style. Handled stops the click from routing on to ancestor elements.
         /// </summary>
         void BToggler_MouseDown( object sender, MouseButtonEventArgs e)
         {
             if ( SPChildContainer.Visibility != Visibility.Collapsed )
             {
                 SPChildContainer.Visibility = Visibility.Collapsed ;
+                IsExpanded = false ;
                 TBTogglerLabel.Text = "+" ;
                 TBTogglerLabel.Style = TogglerLabelCollapsed ;
             }
             else
             {
                 SPChildContainer.Visibility = Visibility.Visible ;
+                IsExpanded = true ;
                 TBTogglerLabel.Text = "-" ;
                 TBTogglerLabel.Style = TogglerLabelExpanded ;
             }
@@ -303,6 +305,7 @@ namespace NorsaVia.UserControls
             if ( TotalChildren == 0 )
             {
                 SPChildContainer.Visibility = Visibility.Collapsed ;
+                IsExpanded = false ;
                 TBTogglerLabel.Text = "+" ;
                 TBTogglerLabel.Style = TogglerLabelCollapsed ;
                 BToggler.Visibility = Visibility.Collapsed ;
