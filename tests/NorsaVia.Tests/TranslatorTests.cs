@@ -199,8 +199,8 @@ namespace NorsaVia.Tests
         }
 
         [Theory]
-        [InlineData("CSharp", "X = A - (B - (C / (D / (E % (F % ((Int32)(G + H)))))));\nif ((true && false) == (A != B))\n")]
-        [InlineData("Java", "X = A - (B - (C / (D / (E % (F % (((Integer)(G + H)).intValue()))))));\nif ((true && false) == (A != B))\n")]
+        [InlineData("CSharp", "X = A - (B - (C / (D / (E % (F % ((Int32)(G + H)))))));\nif ((true && false) == (A != B))\n{\n}\nX = (A + B).Length;\n")]
+        [InlineData("Java", "X = A - (B - (C / (D / (E % (F % (((Integer)(G + H)).intValue()))))));\nif ((true && false) == (A != B))\n{\n}\nX = (A + B).length();\n")]
         public void NestedOperandsKeepTheirGrouping(string Language, string Expected)
         {
             string Value = "<Cast Type='Integer32'><Sum><LeftExpression>" + Variable("G") + "</LeftExpression><RightExpression>" + Variable("H") + "</RightExpression></Sum></Cast>";
@@ -209,8 +209,10 @@ namespace NorsaVia.Tests
             string Condition = "<Equal><LeftExpression><And><LeftCondition><True/></LeftCondition><RightCondition><False/></RightCondition></And></LeftExpression>"
                 + "<RightExpression><Different><LeftExpression>" + Variable("A") + "</LeftExpression><RightExpression>" + Variable("B") + "</RightExpression></Different></RightExpression></Equal>";
             string S = Statement(Language, 0, "<SetVariable Description='' Scope='' Variable='X'>" + Value + "</SetVariable>")
-                + Statement(Language, 0, "<If Description=''><Condition>" + Condition + "</Condition><TruePath/><FalsePath/></If>");
-            Assert.StartsWith(Expected, S);
+                + Statement(Language, 0, "<If Description=''><Condition>" + Condition + "</Condition><TruePath/><FalsePath/></If>")
+                + Statement(Language, 0, "<SetVariable Description='' Scope='' Variable='X'><CallFunction Scope='Text Functions' Function='GetLength'><Sum><LeftExpression>" + Variable("A")
+                + "</LeftExpression><RightExpression>" + Variable("B") + "</RightExpression></Sum></CallFunction></SetVariable>");
+            Assert.Equal(Expected, S);
         }
 
         static string Variable(string Name) => "<GetVariable Scope='' Variable='" + Name + "'/>";

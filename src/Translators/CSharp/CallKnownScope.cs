@@ -249,6 +249,22 @@ namespace NorsaVia.Translators.CSharp
         }
 
         /// <summary>
+        /// The text a Text function works on, child 0 of Expression, bracketed when it is an
+        /// arithmetic operation, so Sum(a, b) gives (a + b).Length and not a + b.Length.
+        /// </summary>
+        private static string TranslateText(Dictionary<String, ElementType> ElementsType, Dictionary<String, VariableInfo> VariablesInfo, String ScopeContext, String FunctionContext, XElement Expression)
+        {
+            XElement Text = Expression.Elements().First();
+            switch (Text.Name.LocalName)
+            {
+                case "Sum": case "Subtract": case "Multiply": case "Divide": case "Remainder":
+                    return "(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Text) + ")";
+                default:
+                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Text);
+            }
+        }
+
+        /// <summary>
         /// Text functions become instance member calls on the translated first child, so that child
         /// must translate to a string-valued C# expression. The order of children matters: target
         /// first, then arguments.
@@ -265,8 +281,8 @@ namespace NorsaVia.Translators.CSharp
             switch (TextFunction)
             {
                 case "CompareTo":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
-                        Expression.Elements().First()) + ".CompareTo(" +
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
+                        Expression) + ".CompareTo(" +
                         ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
                         Expression.Elements().Skip(1).First()) + ")";
 
@@ -274,67 +290,67 @@ namespace NorsaVia.Translators.CSharp
                 // separate separator. For a text of "a,b;c" and separators ",;" the result is
                 // three parts: "a", "b" and "c".
                 case "Split":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
-                        Expression.Elements().First()) + ".Split(" +
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
+                        Expression) + ".Split(" +
                         ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
                         Expression.Elements().Skip(1).First()) + ".ToCharArray())";
 
                 case "ConvertToUpperCase":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
-                        Expression.Elements().First()) + ".ToUpper()";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
+                        Expression) + ".ToUpper()";
 
                 case "ConvertToLowerCase":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
-                        Expression.Elements().First()) + ".ToLower()";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
+                        Expression) + ".ToLower()";
 
                 case "Trim":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
-                        Expression.Elements().First()) + ".Trim()";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
+                        Expression) + ".Trim()";
 
                 // Emits a property read, not a call, so no parentheses are added.
                 case "GetLength":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
-                        Expression.Elements().First()) + ".Length";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
+                        Expression) + ".Length";
 
                 case "CheckIfContains":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
-                        Expression.Elements().First()) + ".Contains(" +
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
+                        Expression) + ".Contains(" +
                         ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
                         Expression.Elements().Skip(1).First()) + ")";
 
                 case "CheckIfEndsWith":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
-                        Expression.Elements().First()) + ".EndsWith(" +
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
+                        Expression) + ".EndsWith(" +
                         ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
                         Expression.Elements().Skip(1).First()) + ")";
 
                 case "CheckIfStartsWith":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
-                        Expression.Elements().First()) + ".StartsWith(" +
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
+                        Expression) + ".StartsWith(" +
                         ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
                         Expression.Elements().Skip(1).First()) + ")";
 
                 // Takes three children: the text, the value to look for, and the second argument
                 // of IndexOf. GetLastIndexOf below follows the same three-child layout.
                 case "GetIndexOf":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
-                        Expression.Elements().First()) + ".IndexOf(" +
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
+                        Expression) + ".IndexOf(" +
                         ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
                         Expression.Elements().Skip(1).First()) + ", " +
                         ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
                         Expression.Elements().Skip(2).First()) + ")";
 
                 case "GetLastIndexOf":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
-                        Expression.Elements().First()) + ".LastIndexOf(" +
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
+                        Expression) + ".LastIndexOf(" +
                         ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
                         Expression.Elements().Skip(1).First()) + ", " +
                         ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
                         Expression.Elements().Skip(2).First()) + ")";
 
                 case "Replace":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
-                        Expression.Elements().First()) + ".Replace(" +
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
+                        Expression) + ".Replace(" +
                         ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
                         Expression.Elements().Skip(1).First()) + ", " +
                         ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
@@ -344,8 +360,8 @@ namespace NorsaVia.Translators.CSharp
                 // with 1 and 3 the generated code yields "bcd". A start or length beyond the text
                 // throws ArgumentOutOfRangeException at run time in the generated program.
                 case "GetPortion":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
-                        Expression.Elements().First()) + ".Substring(" +
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
+                        Expression) + ".Substring(" +
                         ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,
                         Expression.Elements().Skip(1).First()) + ", " +
                         ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext,

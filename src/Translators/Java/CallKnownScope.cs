@@ -167,6 +167,22 @@ namespace NorsaVia.Translators.Java
             }
         }
 
+        /// <summary>
+        /// The text a Text function works on, child 0 of Expression, bracketed when it is an
+        /// arithmetic operation, so Sum(a, b) gives (a + b).length() and not a + b.length().
+        /// </summary>
+        private static string TranslateText(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string ScopeContext, string FunctionContext, XElement Expression)
+        {
+            XElement Text = Expression.Elements().First();
+            switch (Text.Name.LocalName)
+            {
+                case "Sum": case "Subtract": case "Multiply": case "Divide": case "Remainder":
+                    return "(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Text) + ")";
+                default:
+                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Text);
+            }
+        }
+
         private static string TranslateTextFunctions(Dictionary<string, ElementType> ElementsType, Dictionary<string, VariableInfo> VariablesInfo, string ScopeContext, string FunctionContext, XElement Expression)
         {
             switch (Expression.Attribute(@"Function").Value)
@@ -174,48 +190,48 @@ namespace NorsaVia.Translators.Java
                 case @"CompareTo":
                     // Text calls put the first argument before the dot as the receiver, and the
                     // rest become Java arguments.
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".compareTo(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ")";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression) + ".compareTo(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ")";
 
                 case @"Split":
                     // Passing -1 as the limit makes Java's split keep trailing empty strings. For
                     // example, "a,b,," split on "," gives four elements instead of two. The
                     // separator is quoted, since split reads it as a regular expression.
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".split(java.util.regex.Pattern.quote(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + "), -1)";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression) + ".split(java.util.regex.Pattern.quote(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + "), -1)";
 
                 case @"ConvertToUpperCase":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".toUpperCase()";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression) + ".toUpperCase()";
 
                 case @"ConvertToLowerCase":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".toLowerCase()";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression) + ".toLowerCase()";
 
                 case @"Trim":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".trim()";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression) + ".trim()";
 
                 case @"GetLength":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".length()";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression) + ".length()";
 
                 case @"CheckIfContains":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".contains(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ")";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression) + ".contains(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ")";
 
                 case @"CheckIfEndsWith":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".endsWith(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ")";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression) + ".endsWith(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ")";
 
                 case @"CheckIfStartsWith":
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".startsWith(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ")";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression) + ".startsWith(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ")";
 
                 case @"GetIndexOf":
                     // The third argument is passed as the fromIndex where the search starts, so
                     // the result is still an index into the whole string.
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".indexOf(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ", " + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(2).First()) + ")";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression) + ".indexOf(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ", " + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(2).First()) + ")";
 
                 case @"GetLastIndexOf":
                     // For lastIndexOf, the third argument is where the backward search starts.
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".lastIndexOf(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ", " + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(2).First()) + ")";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression) + ".lastIndexOf(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ", " + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(2).First()) + ")";
 
                 case @"Replace":
                     // Java's replace with string arguments replaces every occurrence literally,
                     // with no regular expressions.
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".replace(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ", " + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(2).First()) + ")";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression) + ".replace(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ", " + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(2).First()) + ")";
 
                 case @"GetPortion":
                     // GetPortion takes a start and a length, while Java substring takes a start
@@ -223,7 +239,7 @@ namespace NorsaVia.Translators.Java
                     // length 3 becomes substring(2, 3 + 2), which covers indices 2 to 4. The start
                     // expression's text is emitted twice and is evaluated twice in the Java
                     // output.
-                    return ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().First()) + ".substring(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ", " + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(2).First()) + " + " + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ")";
+                    return TranslateText(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression) + ".substring(" + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ", " + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(2).First()) + " + " + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Expression.Elements().Skip(1).First()) + ")";
 
                 default:
                     // Unknown text functions raise ArgumentOutOfRangeException, which derives from
