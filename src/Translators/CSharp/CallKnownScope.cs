@@ -55,26 +55,26 @@ namespace NorsaVia.Translators.CSharp
                         // written, and from then on a comma goes before each argument. With only
                         // the target child present the result ends in "()". With no child at all,
                         // First() throws InvalidOperationException.
-                        bool IsFirstIteration = false;
+                        bool First = false;
 
-                        String functions = ValueExpression.Translate( ElementsType,
+                        String Result = ValueExpression.Translate( ElementsType,
                             VariablesInfo, ScopeContext, FunctionContext,
                             Expression.Elements().First()) + "." + Expression.Attribute("Function").Value + "(";
 
                         foreach (XElement ArgumentExpression in Expression.Elements().Skip(1))
                         {
-                            if (IsFirstIteration)
+                            if (First)
                             {
-                                functions = functions + ", " + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, ArgumentExpression);
+                                Result = Result + ", " + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, ArgumentExpression);
                             }
                             else
                             {
-                                functions = functions + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, ArgumentExpression);
-                                IsFirstIteration = true;
+                                Result = Result + ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, ArgumentExpression);
+                                First = true;
                             }
                         }
 
-                        return functions + ")";
+                        return Result + ")";
                     }
 
             }

@@ -126,13 +126,13 @@ namespace NorsaVia.Translators.Java
                 Result += Expression.Attribute("Function").Value + "(";
                 // Despite its name, this flag is false only before the first parameter; it is set
                 // after the first one so every later parameter is preceded by ", ".
-                bool FirstIteration = false;
+                bool First = false;
                 foreach (XElement Parameter in Expression.Elements())
                 {
-                    if (FirstIteration)
+                    if (First)
                         Result += ", ";
                     else
-                        FirstIteration = true;
+                        First = true;
                     Result += Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Parameter);
                 }
                 Result += ")";
