@@ -89,18 +89,18 @@ namespace NorsaVia.Translators.CSharp
 																							String ScopeContext, String FunctionContext, Byte Depth,
 																							TextWriter TR, XElement Instruction)
 		{
-			String S, SS;
+			String S, Target;
 
 			S = Instruction.Attribute("Description").Value;
 			if (S != "") TR.WriteLine(new String(' ', Depth * 4) + "// " + S.Replace(". ", ".\r\n" + new String(' ', Depth * 4) + "// "));
 
 			// An empty scope result means the variable is written without a qualifier, for example
 			// "X = ..." instead of "S.X = ...".
-			SS = Translators.CSharp.Scope.Translate(ElementsType, Instruction.Attribute("Scope").Value);
-			if (SS != "") SS = SS + "." + Instruction.Attribute("Variable").Value;
-			else SS = Instruction.Attribute("Variable").Value;
+			Target = Translators.CSharp.Scope.Translate(ElementsType, Instruction.Attribute("Scope").Value);
+			if (Target != "") Target = Target + "." + Instruction.Attribute("Variable").Value;
+			else Target = Instruction.Attribute("Variable").Value;
 
-			TR.WriteLine(new String(' ', Depth * 4) + SS + " = " + 
+			TR.WriteLine(new String(' ', Depth * 4) + Target + " = " + 
 					ValueExpression.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Instruction.Elements().First()) + ";");
 		}
 
@@ -108,15 +108,15 @@ namespace NorsaVia.Translators.CSharp
 																							String ScopeContext, String FunctionContext, Byte Depth,
 																							TextWriter TR, XElement Instruction)
 		{
-			String S, SS;
+			String S, Scope;
 
 			S = Instruction.Attribute("Description").Value;
 			if (S != "") TR.WriteLine(new String(' ', Depth * 4) + "// " + S.Replace(". ", ".\r\n" + new String(' ', Depth * 4) + "// "));
 
-			SS = Instruction.Attribute("Scope").Value;
+			Scope = Instruction.Attribute("Scope").Value;
 			// Scopes ending in " Functions" name built-in call groups and are written by
 			// CallKnownScope; any other scope is qualified like a variable.
-			if (SS.EndsWith(" Functions"))
+			if (Scope.EndsWith(" Functions"))
 			{
 				TR.WriteLine(new String(' ', Depth * 4) + 
 						CallKnownScope.Translate(ElementsType, VariablesInfo, ScopeContext, FunctionContext, Instruction) + ";");
@@ -124,8 +124,8 @@ namespace NorsaVia.Translators.CSharp
 			else
 			{
 				TR.Write(new String(' ', Depth * 4));
-				SS = Translators.CSharp.Scope.Translate(ElementsType, Instruction.Attribute("Scope").Value);
-				if (SS != "") TR.Write(SS + ".");
+				Scope = Translators.CSharp.Scope.Translate(ElementsType, Instruction.Attribute("Scope").Value);
+				if (Scope != "") TR.Write(Scope + ".");
 				TR.Write(Instruction.Attribute("Function").Value + "(");
 				Boolean First = false;
 				// Every child element is treated as an argument, in document order.
