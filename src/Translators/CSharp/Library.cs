@@ -132,7 +132,7 @@ namespace NorsaVia.Translators.CSharp
 			TR.WriteLine("    }");
 			TR.WriteLine("}");
 			// Closing the writer is what flushes the file to disk; an exception thrown earlier
-			// leaves the file open and partly written.
+			// leaves it partly written.
 			TR.Flush(); TR.Close();
 
 		}
