@@ -104,7 +104,7 @@ namespace NorsaVia.UserControls
         private void SZoom_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // The slider runs from 0.25 to 2; for example, 0.756 shows as 75%.
-            this.TBZoom.Text = Math.Floor((double) (e.NewValue * 100.0)).ToString() + "%";
+            this.TBZoom.Text = Math.Floor(e.NewValue * 100.0).ToString() + "%";
             e.Handled = true;
         }
 
