@@ -12,8 +12,8 @@ namespace NorsaVia.UserControls
     {
         public event ExpressionEditorCanvasEvent OnExpressionDoubleClicked;
 
-        public delegate void CodeEditorCanvasExtendedEvent(ContainerExpressionEditorElement CEEE, ExpressionEditorJoin EEJ, ExpressionEditorJoin.TypeEnum Type);
-        public event CodeEditorCanvasExtendedEvent OnJoinDoubleClicked;
+        public delegate void ExpressionEditorCanvasExtendedEvent(ContainerExpressionEditorElement CEEE, ExpressionEditorJoin EEJ, ExpressionEditorJoin.TypeEnum Type);
+        public event ExpressionEditorCanvasExtendedEvent OnJoinDoubleClicked;
 
         public event ExpressionEditorCanvasEvent OnExpressionSelected;
         public delegate void ExpressionEditorCanvasEvent(ExpressionEditorElement EEE);
@@ -128,11 +128,11 @@ namespace NorsaVia.UserControls
             }
         }
 
-        internal void Join_MouseDownRepeated(ContainerExpressionEditorElement CCEE, ExpressionEditorJoin EEJ, ExpressionEditorJoin.TypeEnum Type)
+        internal void Join_MouseDownRepeated(ContainerExpressionEditorElement CEEE, ExpressionEditorJoin EEJ, ExpressionEditorJoin.TypeEnum Type)
         {
             if (OnJoinDoubleClicked != null)
             {
-                OnJoinDoubleClicked(CCEE, EEJ, Type);
+                OnJoinDoubleClicked(CEEE, EEJ, Type);
             }
         }
 
