@@ -27,11 +27,11 @@ namespace NorsaVia.UserControls
         public void Set(ExpressionEditorElement Expression)
         {
             // Set replaces the hosted tree; passing null just empties the canvas.
-            if (this.E != null)
+            if (this.Root != null)
             { // Clear
                 GLayoutRoot.Children.Clear();
 
-                this.E = null;
+                this.Root = null;
             }
 
             if (Expression != null)
@@ -42,7 +42,7 @@ namespace NorsaVia.UserControls
 
                 GLayoutRoot.Children.Add(Expression);
 
-                this.E = Expression;
+                this.Root = Expression;
             }
         }
 
@@ -93,14 +93,14 @@ namespace NorsaVia.UserControls
 
         public bool CheckExpression(bool AllowOptional)
         {
-            if (this.E == null)
+            if (this.Root == null)
             {
                 // An empty canvas counts as a complete expression.
                 return true;
             }
             else
             {
-                return this.E.CheckExpression(AllowOptional);
+                return this.Root.CheckExpression(AllowOptional);
             }
         }
 
@@ -111,17 +111,17 @@ namespace NorsaVia.UserControls
 
         public ExpressionEditorElement GetParameter(int ParameterIndex)
         {
-            // Needs an expression from Set; with none, E is null and this throws.
-            return this.E.GetParameter(ParameterIndex);
+            // Needs an expression from Set; with none, Root is null and this throws.
+            return this.Root.GetParameter(ParameterIndex);
         }
 
 
         public IEnumerable<ExpressionEditorElement> EnumerateParameters()
         {
             // Yields nothing when no expression is set.
-            if (this.E != null)
+            if (this.Root != null)
             {
-                foreach (ExpressionEditorElement EEE in this.E.EnumerateParameters())
+                foreach (ExpressionEditorElement EEE in this.Root.EnumerateParameters())
                 {
                     yield return EEE;
                 }
@@ -136,6 +136,6 @@ namespace NorsaVia.UserControls
             }
         }
 
-        ExpressionEditorElement E;
+        ExpressionEditorElement Root;
     }
 }
