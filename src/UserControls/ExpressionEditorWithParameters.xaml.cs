@@ -57,13 +57,13 @@ namespace NorsaVia.UserControls
             TextBlock TB;
             Parameter P;
 
-            // IsFirst is false only until the first parameter has been handled, so a separator
+            // NotFirst is false only until the first parameter has been handled, so a separator
             // goes before every parameter except the first.
-            bool IsFirst = false;
-            int I = 0, J = 0, Parts = Parameters.Count - 1;
+            bool NotFirst = false;
+            int I = 0, J = 0, Last = Parameters.Count - 1;
             foreach (StringPair SP in Parameters)
             {
-                if (IsFirst)
+                if (NotFirst)
                 {
                     RD = new RowDefinition();
                     RD.Height = new GridLength(5, GridUnitType.Pixel);
@@ -99,7 +99,7 @@ namespace NorsaVia.UserControls
 
                     I++;
                 }
-                else IsFirst = true;
+                else NotFirst = true;
 
                 {
                     RD = new RowDefinition();
@@ -115,9 +115,9 @@ namespace NorsaVia.UserControls
                     // Only the first cell gets a top edge and only the last a bottom edge, so the
                     // stacked cells read as one outlined column. A single parameter is both, so it
                     // gets all four edges.
-                    if (J == 0 && J == Parts) B.BorderThickness = new Thickness(1, 1, 1, 1);
+                    if (J == 0 && J == Last) B.BorderThickness = new Thickness(1, 1, 1, 1);
                     else if (J == 0) B.BorderThickness = new Thickness(1, 1, 1, 0);
-                    else if (J == Parts) B.BorderThickness = new Thickness(1, 0, 1, 1);
+                    else if (J == Last) B.BorderThickness = new Thickness(1, 0, 1, 1);
                     else B.BorderThickness = new Thickness(1, 0, 1, 0);
                     B.BorderBrush = Brushes.Black;
                     B.Padding = new Thickness(5);
@@ -170,11 +170,11 @@ namespace NorsaVia.UserControls
             TextBlock TB;
             Parameter P;
 
-            bool IsFirst = false;
-            int I = 0, J = 0, Parts = Parameters.Length - 1;
+            bool NotFirst = false;
+            int I = 0, J = 0, Last = Parameters.Length - 1;
             foreach (string S in Parameters)
             {
-                if (IsFirst)
+                if (NotFirst)
                 {
                     RD = new RowDefinition();
                     RD.Height = new GridLength(5, GridUnitType.Pixel);
@@ -206,7 +206,7 @@ namespace NorsaVia.UserControls
 
                     I++;
                 }
-                else IsFirst = true;
+                else NotFirst = true;
 
                 {
                     RD = new RowDefinition();
@@ -219,9 +219,9 @@ namespace NorsaVia.UserControls
                     Grid.SetRow(B, I);
                     B.VerticalAlignment = VerticalAlignment.Stretch;
                     B.HorizontalAlignment = HorizontalAlignment.Stretch;
-                    if (J == 0 && J == Parts) B.BorderThickness = new Thickness(1, 1, 1, 1);
+                    if (J == 0 && J == Last) B.BorderThickness = new Thickness(1, 1, 1, 1);
                     else if (J == 0) B.BorderThickness = new Thickness(1, 1, 1, 0);
-                    else if (J == Parts) B.BorderThickness = new Thickness(1, 0, 1, 1);
+                    else if (J == Last) B.BorderThickness = new Thickness(1, 0, 1, 1);
                     else B.BorderThickness = new Thickness(1, 0, 1, 0);
                     B.BorderBrush = Brushes.Black;
                     B.Padding = new Thickness(5);
