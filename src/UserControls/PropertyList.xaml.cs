@@ -24,26 +24,24 @@ namespace NorsaVia.UserControls
                 // until no other thread changed it in between, so concurrent subscriptions are
                 // never lost.
                 ValueChangeEvent current = valueChanged;
-                ValueChangeEvent temp;
+                ValueChangeEvent previous;
                 do
                 {
-                    temp = current;
-                    var X = (ValueChangeEvent)Delegate.Combine(temp,value);
-                    current = Interlocked.CompareExchange(ref valueChanged, X, temp);
-                } while (current != temp);
+                    previous = current;
+                    current = Interlocked.CompareExchange(ref valueChanged, (ValueChangeEvent)Delegate.Combine(previous,value), previous);
+                } while (current != previous);
             }
             remove
             {
                 // Same compare-and-swap loop as add; removing a handler that was never added
                 // leaves the list unchanged.
                 ValueChangeEvent current = valueChanged;
-                ValueChangeEvent temp;
+                ValueChangeEvent previous;
                 do
                 {
-                    temp = current;
-                    var X = (ValueChangeEvent)Delegate.Remove(temp, value);
-                    current = Interlocked.CompareExchange(ref valueChanged, X, temp);
-                } while (current != temp);
+                    previous = current;
+                    current = Interlocked.CompareExchange(ref valueChanged, (ValueChangeEvent)Delegate.Remove(previous, value), previous);
+                } while (current != previous);
             }
         }
         //Handling OnValueChanged Event - Finish
