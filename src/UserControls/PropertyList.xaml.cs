@@ -200,7 +200,7 @@ namespace NorsaVia.UserControls
 
             // Click rather than Checked/Unchecked, so only user clicks report a change and setting
             // IsChecked from code does not.
-            CHBValue.Click += CB_Click;
+            CHBValue.Click += CHB_Click;
             CHBValue.Tag = Caption;
 
             SetupScrollbar();
@@ -388,16 +388,16 @@ namespace NorsaVia.UserControls
             }
             PropertiesHeight += 32;
             AddSeparatorIfNeeded(SPLabels);
-            Border Labels=new Border();
-            Labels.Style=(Style) Resources["PropertyListLabelContainer"];
+            Border BLabel=new Border();
+            BLabel.Style=(Style) Resources["PropertyListLabelContainer"];
             TextBlock TB = new TextBlock();
             TB.Text = Caption;
             TB.Style = (Style) Resources["PropertyListLabel"];
-            Labels.Child = TB;
+            BLabel.Child = TB;
 
-            SPLabels.Children.Add(Labels);
+            SPLabels.Children.Add(BLabel);
 
-            return Labels;
+            return BLabel;
         }
         
         private Border AddGridSplitter()
@@ -439,14 +439,14 @@ namespace NorsaVia.UserControls
             }
         }
 
-        private void CB_Click(object sender, RoutedEventArgs e)
+        private void CHB_Click(object sender, RoutedEventArgs e)
         {
             if (DoEvent)
             {
-                CheckBox CB = (CheckBox)sender;
+                CheckBox CHB = (CheckBox)sender;
                 if (valueChanged != null)
                 {
-                    valueChanged((string)CB.Tag, CB.IsChecked);
+                    valueChanged((string)CHB.Tag, CHB.IsChecked);
                 }
             }
         }
