@@ -501,7 +501,7 @@ namespace NorsaVia.Editors
 
                             Int32 Index = 0;
 
-                            foreach (XElement XE1 in XE.Elements())
+                            foreach (XElement ParameterExpression in XE.Elements())
                             {
 
                                 // Children beyond the declared parameter count are reported once
@@ -516,7 +516,7 @@ namespace NorsaVia.Editors
                                         // A parameter that fails to parse is reported and left
                                         // empty. Index still advances, so the children that follow
                                         // keep their positions.
-                                        EEWP.SetParameter(Index, Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, EEWP, XE1));
+                                        EEWP.SetParameter(Index, Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, EEWP, ParameterExpression));
 
                                     }
                                     catch (Exception)
@@ -860,15 +860,15 @@ namespace NorsaVia.Editors
                                                 if (CEE == null)
                                                 {
 
-                                                    XElement XE1 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/SetVariable.xml", UriKind.Relative)).Stream);
-                                                    XE1.Attribute("Description").SetValue(((TextBox)PLDetalhes.GetProperty("Description")).Text);
-                                                    XE1.Attribute("Scope").SetValue(Denormalize.Scope(ScopeContext, (String)((ComboBox)PLDetalhes.GetProperty("Scope")).SelectedValue));
-                                                    XE1.Attribute("Variable").SetValue((String)((ComboBox)PLDetalhes.GetProperty("Variable")).SelectedValue);
+                                                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/SetVariable.xml", UriKind.Relative)).Stream);
+                                                    XE.Attribute("Description").SetValue(((TextBox)PLDetalhes.GetProperty("Description")).Text);
+                                                    XE.Attribute("Scope").SetValue(Denormalize.Scope(ScopeContext, (String)((ComboBox)PLDetalhes.GetProperty("Scope")).SelectedValue));
+                                                    XE.Attribute("Variable").SetValue((String)((ComboBox)PLDetalhes.GetProperty("Variable")).SelectedValue);
                                                     // GetParameter(0) is the expression under the start
                                                     // join, already checked as complete above.
-                                                    XE1.Add(Graphical.UnparseExpression(EECExpression.GetParameter(0)));
+                                                    XE.Add(Graphical.UnparseExpression(EECExpression.GetParameter(0)));
 
-                                                    CEE = Graphical.ParseInstruction(ScopeContext, FunctionContext, CEC, CCEE, XE1);
+                                                    CEE = Graphical.ParseInstruction(ScopeContext, FunctionContext, CEC, CCEE, XE);
 
                                                     if (CCEE == null)
                                                     {
@@ -959,10 +959,10 @@ namespace NorsaVia.Editors
                                                 if (CEE == null)
                                                 {
 
-                                                    XElement XE2 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/CallFunctionInstruction.xml", UriKind.Relative)).Stream);
-                                                    XE2.Attribute("Description").SetValue(((TextBox)PLDetalhes.GetProperty("Description")).Text);
-                                                    XE2.Attribute("Scope").SetValue(Denormalize.Scope(ScopeContext, (String)((ComboBox)PLDetalhes.GetProperty("Scope")).SelectedValue));
-                                                    XE2.Attribute("Function").SetValue((String)((ComboBox)PLDetalhes.GetProperty("Function")).SelectedValue);
+                                                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/CallFunctionInstruction.xml", UriKind.Relative)).Stream);
+                                                    XE.Attribute("Description").SetValue(((TextBox)PLDetalhes.GetProperty("Description")).Text);
+                                                    XE.Attribute("Scope").SetValue(Denormalize.Scope(ScopeContext, (String)((ComboBox)PLDetalhes.GetProperty("Scope")).SelectedValue));
+                                                    XE.Attribute("Function").SetValue((String)((ComboBox)PLDetalhes.GetProperty("Function")).SelectedValue);
 
                                                     // Every parameter slot is written in order, so a
                                                     // child's position says which parameter it belongs
@@ -971,12 +971,12 @@ namespace NorsaVia.Editors
                                                     foreach (ExpressionEditorElement EE in EECExpression.EnumerateParameters())
                                                     {
 
-                                                        XE2.Add(Graphical.UnparseExpression(EE));
+                                                        XE.Add(Graphical.UnparseExpression(EE));
                                                     }
 
                                                     //-
 
-                                                    CEE = Graphical.ParseInstruction(ScopeContext, FunctionContext, CEC, CCEE, XE2);
+                                                    CEE = Graphical.ParseInstruction(ScopeContext, FunctionContext, CEC, CCEE, XE);
 
                                                     if (CCEE == null)
                                                     {
@@ -1046,20 +1046,20 @@ namespace NorsaVia.Editors
                                         if (CEE == null)
                                         {
 
-                                            XElement XE3 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Return.xml", UriKind.Relative)).Stream);
-                                            XE3.Attribute("Description").SetValue(((TextBox)PLDetalhes.GetProperty("Description")).Text);
+                                            XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Return.xml", UriKind.Relative)).Stream);
+                                            XE.Attribute("Description").SetValue(((TextBox)PLDetalhes.GetProperty("Description")).Text);
 
                                             ExpressionEditorElement EE = EECExpression.GetParameter(0);
 
                                             if (EE != null)
                                             {
 
-                                                XE3.Add(Graphical.UnparseExpression(EE));
+                                                XE.Add(Graphical.UnparseExpression(EE));
                                             }
 
                                             //-
 
-                                            CEE = Graphical.ParseInstruction(ScopeContext, FunctionContext, CEC, CCEE, XE3);
+                                            CEE = Graphical.ParseInstruction(ScopeContext, FunctionContext, CEC, CCEE, XE);
 
                                             if (CCEE == null)
                                             {
@@ -1506,133 +1506,136 @@ namespace NorsaVia.Editors
         public void AddExpression(String Expression, ContainerExpressionEditorElement CEEE, ExpressionEditorJoin EEJ)
         {
 
+            XElement XE;
+            ExpressionEditorElement EEE;
+
             switch (Expression)
             {
                 case "And":
 
-                    XElement XE1 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/And.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE1 = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE1);
-                    CEEE.Set(EEJ, EEE1);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/And.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "Or":
 
-                    XElement XE2 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Or.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE2 = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE2);
-                    CEEE.Set(EEJ, EEE2);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Or.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "Different":
 
-                    XElement XE3 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Different.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE3 = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE3);
-                    CEEE.Set(EEJ, EEE3);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Different.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "Divide":
 
-                    XElement XE4 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Divide.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE4 = Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE4);
-                    CEEE.Set(EEJ, EEE4);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Divide.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "Multiply":
 
-                    XElement XE5 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Multiply.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE5 = Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE5);
-                    CEEE.Set(EEJ, EEE5);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Multiply.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "Remainder":
 
-                    XElement XE6 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Remainder.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE6 = Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE6);
-                    CEEE.Set(EEJ, EEE6);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Remainder.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "Subtract":
 
-                    XElement XE7 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Subtract.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE7 = Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE7);
-                    CEEE.Set(EEJ, EEE7);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Subtract.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "Sum":
 
-                    XElement XE8 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Sum.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE8 = Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE8);
-                    CEEE.Set(EEJ, EEE8);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Sum.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "Equal":
 
-                    XElement XE9 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Equal.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE9 = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE9);
-                    CEEE.Set(EEJ, EEE9);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Equal.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "False":
 
-                    XElement XE10 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/False.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE10 = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE10);
-                    CEEE.Set(EEJ, EEE10);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/False.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "True":
 
-                    XElement XE11 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/True.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE11 = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE11);
-                    CEEE.Set(EEJ, EEE11);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/True.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "Greater":
 
-                    XElement XE12 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Greater.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE12 = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE12);
-                    CEEE.Set(EEJ, EEE12);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Greater.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "Greater Or Equal":
 
-                    XElement XE13 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/GreaterOrEqual.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE13 = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE13);
-                    CEEE.Set(EEJ, EEE13);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/GreaterOrEqual.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "Less":
 
-                    XElement XE14 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Less.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE14 = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE14);
-                    CEEE.Set(EEJ, EEE14);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Less.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "Less Or Equal":
 
-                    XElement XE15 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/LessOrEqual.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE15 = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE15);
-                    CEEE.Set(EEJ, EEE15);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/LessOrEqual.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseLogicalExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
                 case "Null":
 
-                    XElement XE16 = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Null.xml", UriKind.Relative)).Stream);
-                    ExpressionEditorElement EEE16 = Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE16);
-                    CEEE.Set(EEJ, EEE16);
+                    XE = XElement.Load(Application.GetResourceStream(new Uri("/Resources/Null.xml", UriKind.Relative)).Stream);
+                    EEE = Graphical.ParseValueExpression(ScopeContext, FunctionContext, EECExpression, CEEE, XE);
+                    CEEE.Set(EEJ, EEE);
 
                     break;
 
