@@ -116,7 +116,7 @@ namespace NorsaVia.Editors
                     
                     EECExpression.Visibility = Visibility.Visible;
 
-                    EEB = new ExpressionEditorBegin(EECExpression, null as ContainerExpressionEditorElement, null, ExpressionEditorJoin.TypeEnum.Value);
+                    EEB = new ExpressionEditorBegin(EECExpression, null, null, ExpressionEditorJoin.TypeEnum.Value);
                     EEB.Description = "Start";
 
                     EECExpression.Set(EEB);
@@ -198,7 +198,7 @@ namespace NorsaVia.Editors
 
                     // If and Loop start from a logical join, where Set Variable and Exit Function
                     // start from a value join.
-                    EEB = new ExpressionEditorBegin(EECExpression, null as ContainerExpressionEditorElement, null, ExpressionEditorJoin.TypeEnum.Logical);
+                    EEB = new ExpressionEditorBegin(EECExpression, null, null, ExpressionEditorJoin.TypeEnum.Logical);
                     EEB.Description = "Start";
 
                     EECExpression.Set(EEB);
@@ -225,7 +225,7 @@ namespace NorsaVia.Editors
 
                     EECExpression.Visibility = Visibility.Visible;
 
-                    EEB = new ExpressionEditorBegin(EECExpression, null as ContainerExpressionEditorElement, null, ExpressionEditorJoin.TypeEnum.Logical);
+                    EEB = new ExpressionEditorBegin(EECExpression, null, null, ExpressionEditorJoin.TypeEnum.Logical);
                     EEB.Description = "Start";
 
                     EECExpression.Set(EEB);
@@ -372,7 +372,7 @@ namespace NorsaVia.Editors
 
                     //-
 
-                    EEB = new ExpressionEditorBegin(EECExpression, null as ContainerExpressionEditorElement, XE, ExpressionEditorJoin.TypeEnum.Value);
+                    EEB = new ExpressionEditorBegin(EECExpression, null, XE, ExpressionEditorJoin.TypeEnum.Value);
                     EEB.Description = "Start";
 
                     // Only the first child element is read as the value expression. If it fails to
@@ -586,7 +586,7 @@ namespace NorsaVia.Editors
 
                     //-
 
-                    EEB = new ExpressionEditorBegin(EECExpression, null as ContainerExpressionEditorElement, XE, ExpressionEditorJoin.TypeEnum.Logical);
+                    EEB = new ExpressionEditorBegin(EECExpression, null, XE, ExpressionEditorJoin.TypeEnum.Logical);
                     EEB.Description = "Start";
 
                     // The condition is the first child element of Condition. Other children of the
@@ -636,7 +636,7 @@ namespace NorsaVia.Editors
 
                     //-
 
-                    EEB = new ExpressionEditorBegin(EECExpression, null as ContainerExpressionEditorElement, XE, ExpressionEditorJoin.TypeEnum.Logical);
+                    EEB = new ExpressionEditorBegin(EECExpression, null, XE, ExpressionEditorJoin.TypeEnum.Logical);
                     EEB.Description = "Start";
 
                     if (XE.Element("Condition").HasElements)
