@@ -476,11 +476,9 @@ namespace NorsaVia.Editors
                     if (((ComboBox)PLDetalhes.GetProperty("Function")).SelectedIndex != -1)
                     {
 
-                        List<StringPair> TempParameters = Discover.FunctionParameters(ScopeContext, XE.Attribute("Scope").Value, XE.Attribute("Function").Value);
+                        List<StringPair> Parameters = Discover.FunctionParameters(ScopeContext, XE.Attribute("Scope").Value, XE.Attribute("Function").Value);
 
-                        Int32 Count = TempParameters.Count;
-
-                        if (Count == 0)
+                        if (Parameters.Count == 0)
                         {
 
                             TBNoParameters.Visibility = Visibility.Visible;
@@ -495,7 +493,7 @@ namespace NorsaVia.Editors
                             // instruction's child elements fill them by position. For example, a
                             // function with parameters a and b and children x, y gives a = x and b
                             // = y.
-                            ExpressionEditorWithParameters EEWP = new ExpressionEditorWithParameters(EECExpression, null, TempParameters, XE, ExpressionEditorJoin.TypeEnum.Value);
+                            ExpressionEditorWithParameters EEWP = new ExpressionEditorWithParameters(EECExpression, null, Parameters, XE, ExpressionEditorJoin.TypeEnum.Value);
                             EEWP.Description = "Start";
                             EEWP.Starter = true;
 
@@ -507,7 +505,7 @@ namespace NorsaVia.Editors
                                 // Children beyond the declared parameter count are reported once
                                 // and the rest are skipped. Fewer children than parameters leave
                                 // the last slots empty.
-                                if (Index != TempParameters.Count)
+                                if (Index != Parameters.Count)
                                 {
 
                                     try
@@ -1708,9 +1706,7 @@ namespace NorsaVia.Editors
 
                             Parameters = Discover.FunctionParameters(ScopeContext, Denormalize.Scope(ScopeContext, (String)((ComboBox)PLDetalhes.GetProperty("Scope")).SelectedValue), (String)PropertyValue);
 
-                            Int32 Count = Parameters.Count;
-
-                            if (Count == 0)
+                            if (Parameters.Count == 0)
                             {
 
                                 TBNoParameters.Visibility = Visibility.Visible;
