@@ -182,8 +182,8 @@ namespace NorsaVia.Editors
                             }
                             // Remove is collapsed for Initialization, so only ordinary functions
                             // reach this.
-                            string ID1 = ((XElement)CurrentFunctionItem.ObjectData).Attribute("ID").Value;
-                            R.File.Elements("Functions").Elements().FirstOrDefault((XElement E) => E.Attribute("ID").Value == ID1).Remove();
+                            string FunctionID = ((XElement)CurrentFunctionItem.ObjectData).Attribute("ID").Value;
+                            R.File.Elements("Functions").Elements().FirstOrDefault((XElement E) => E.Attribute("ID").Value == FunctionID).Remove();
                             OCLFunctions.RemoveItem(CurrentFunctionItem);
                             CurrentFunctionItem = null;
                             BFEdit.Visibility = Visibility.Hidden;
