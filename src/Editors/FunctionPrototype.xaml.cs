@@ -122,14 +122,14 @@ namespace NorsaVia.Editors
                             // and ReturnType attributes.
                             if (OCLI == null)
                             {
-                                XElement Fnuction = XElement.Load(Application.GetResourceStream(new System.Uri("/Resources/FunctionPrototype.xml", System.UriKind.Relative)).Stream);
-                                Fnuction.Attribute("ID").SetValue(((TextBox)PLDetalhes.GetProperty("Name")).Text);
-                                Fnuction.Attribute("ReturnType").SetValue((string)((ComboBox)PLDetalhes.GetProperty("Return Type")).SelectedValue);
+                                XElement Function = XElement.Load(Application.GetResourceStream(new System.Uri("/Resources/FunctionPrototype.xml", System.UriKind.Relative)).Stream);
+                                Function.Attribute("ID").SetValue(((TextBox)PLDetalhes.GetProperty("Name")).Text);
+                                Function.Attribute("ReturnType").SetValue((string)((ComboBox)PLDetalhes.GetProperty("Return Type")).SelectedValue);
                                 foreach (OneColumnListItem PI in OCLParameters)
                                 {
-                                    Fnuction.Add((XElement)PI.ObjectData);
+                                    Function.Add((XElement)PI.ObjectData);
                                 }
-                                ARFPCWP.AddFunctionPrototype(Fnuction);
+                                ARFPCWP.AddFunctionPrototype(Function);
                             }
                             CW.Close(this);
                         return;
