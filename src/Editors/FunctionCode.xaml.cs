@@ -197,9 +197,7 @@ namespace NorsaVia.Editors
                                 NorsaViaMessageBox.ShowFileIsReadOnlyAtThisTime();
                                 return;
                             }
-                            // Despite its name, this holds the Code child, not the function
-                            // element.
-                            XElement XEFunction = ((XElement)OCLI.ObjectData).Element("Code");
+                            XElement XECode = ((XElement)OCLI.ObjectData).Element("Code");
                             switch (CodeView)
                             {
                                 case "Textual (NorsaVia style)":
@@ -210,7 +208,7 @@ namespace NorsaVia.Editors
                                         // position.
                                         if (XE != null)
                                         {
-                                            XEFunction.ReplaceWith(XE);
+                                            XECode.ReplaceWith(XE);
                                             CW.Close(this);
                                         }
                                         else
@@ -226,7 +224,7 @@ namespace NorsaVia.Editors
                                         XElement XE = TextualCSharpJava.Unparse(TBEditor.Text);
                                         if (XE != null)
                                         {
-                                            XEFunction.ReplaceWith(XE);
+                                            XECode.ReplaceWith(XE);
                                             CW.Close(this);
                                         }
                                         else
@@ -241,9 +239,9 @@ namespace NorsaVia.Editors
                                     // Code is rebuilt from the canvas in canvas order.
                                     // Instructions that failed to load onto the canvas are not
                                     // written back.
-                                    XEFunction.RemoveNodes();
+                                    XECode.RemoveNodes();
                                     foreach (CodeEditorElement CEE in CECScript.EnumerateInstructions())
-                                        XEFunction.Add(Graphical.UnparseInstruction(CEE));
+                                        XECode.Add(Graphical.UnparseInstruction(CEE));
                                     CW.Close(this);
                                     break;
                             }
