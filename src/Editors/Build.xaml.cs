@@ -70,13 +70,13 @@ namespace NorsaVia.Editors
                         case "Save":
                             // Checked in the order ID, Folder, Platform; the first failure stops
                             // Save. Namespace may be empty.
-                            if ((string)((TextBox)PLDetalhes.GetProperty("ID")).Text == "")
+                            if (((TextBox)PLDetalhes.GetProperty("ID")).Text == "")
                             {
                                 NorsaViaMessageBox.ShowEditorValidationError("The 'ID' property must be specified.");
                                 return;
                             }
 
-                            if ((string)((TextBox)PLDetalhes.GetProperty("Folder")).Text == "")
+                            if (((TextBox)PLDetalhes.GetProperty("Folder")).Text == "")
                             {
                                 NorsaViaMessageBox.ShowEditorValidationError("The 'Folder' property must be specified.");
                                 return;

@@ -76,12 +76,12 @@ namespace NorsaVia.Editors
             // is one entry, listed by its ID, with the element itself stored as the item's data.
             foreach (XElement E in X.Element("Variables").Elements())
             {
-                OCLVariables.AddItem(new OneColumnListItem(((XAttribute)E.Attribute("ID")).Value, null, E));
+                OCLVariables.AddItem(new OneColumnListItem(E.Attribute("ID").Value, null, E));
             }
 
             foreach (XElement E in X.Element("Functions").Elements())
             {
-                OCLFunctions.AddItem(new OneColumnListItem(((XAttribute)E.Attribute("ID")).Value, null, E));
+                OCLFunctions.AddItem(new OneColumnListItem(E.Attribute("ID").Value, null, E));
             }
         }
 
@@ -145,10 +145,10 @@ namespace NorsaVia.Editors
                             }
                             else
                             {
-                                string ID = ((XAttribute)((XElement)CurrentVariableItem.ObjectData).Attribute("ID")).Value;
+                                string ID = ((XElement)CurrentVariableItem.ObjectData).Attribute("ID").Value;
                                 // Only the Variables section is searched, so a function with the
                                 // same ID is left alone. Only the first match is removed.
-                                R.File.Elements("Variables").Elements().FirstOrDefault(E => ((XAttribute)E.Attribute("ID")).Value == ID).Remove();
+                                R.File.Elements("Variables").Elements().FirstOrDefault(E => E.Attribute("ID").Value == ID).Remove();
                                 OCLVariables.RemoveItem(CurrentVariableItem);
                                 CurrentVariableItem = null;
                                 // Edit and Remove are hidden along with the selection, so they
@@ -176,10 +176,10 @@ namespace NorsaVia.Editors
                             }
                             else
                             {
-                                string ID = ((XAttribute)((XElement)CurrentFunctionItem.ObjectData).Attribute("ID")).Value;
+                                string ID = ((XElement)CurrentFunctionItem.ObjectData).Attribute("ID").Value;
                                 // Only the Functions section is searched, so a variable with the
                                 // same ID is left alone. Only the first match is removed.
-                                R.File.Elements("Functions").Elements().FirstOrDefault(E => ((XAttribute)E.Attribute("ID")).Value == ID).Remove();
+                                R.File.Elements("Functions").Elements().FirstOrDefault(E => E.Attribute("ID").Value == ID).Remove();
                                 OCLFunctions.RemoveItem(CurrentFunctionItem);
                                 CurrentFunctionItem = null;
                                 // Edit and Remove are hidden along with the selection, so they
@@ -228,7 +228,7 @@ namespace NorsaVia.Editors
         {
             XElement X = (XElement)OCLI.ObjectData;
             // The last argument opens the editor read-only when no hold is held.
-            CW.Open(new FunctionVariable(TBTitle.Text + " / " + ((XAttribute)X.Attribute("ID")).Value + " [Variable]", this, OCLI, R == null));
+            CW.Open(new FunctionVariable(TBTitle.Text + " / " + X.Attribute("ID").Value + " [Variable]", this, OCLI, R == null));
         }
 
         private void OCLVariables_OnItemSelected(OneColumnListItem OCLI)
@@ -242,7 +242,7 @@ namespace NorsaVia.Editors
         {
             XElement X = (XElement)OCLI.ObjectData;
             // The last argument opens the editor read-only when no hold is held.
-            CW.Open(new FunctionPrototype(TBTitle.Text + " / " + ((XAttribute)X.Attribute("ID")).Value + " [Function]", this, OCLI, R == null));
+            CW.Open(new FunctionPrototype(TBTitle.Text + " / " + X.Attribute("ID").Value + " [Function]", this, OCLI, R == null));
         }
 
         private void OCLFunctions_OnItemSelected(OneColumnListItem OCLI)

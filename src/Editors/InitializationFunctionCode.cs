@@ -138,10 +138,10 @@ namespace NorsaVia.Editors {
         private void Handle_MouseUp(object sender, MouseButtonEventArgs e) {
             if(this.IsMouseCaptured) {
                 this.IsMouseCaptured = false;
-                Mouse.Capture((IInputElement)null);
+                Mouse.Capture(null);
                 Border B = (Border)sender;
                 B.ClearValue(Border.BackgroundProperty);
-                Point XY = Mouse.GetPosition((IInputElement)B);
+                Point XY = Mouse.GetPosition(B);
                 if(XY.X >= 0 && XY.Y >= 0 && XY.X < B.ActualWidth && XY.Y < B.ActualHeight) {
                     XElement Old, New;
                     switch(B.Tag.ToString()) {
@@ -200,7 +200,7 @@ namespace NorsaVia.Editors {
                             // The FunctionVariable editor gets this pane as its
                             // IAddRestoreVariableChildWindowPane, the interface through which
                             // AddVariable and RestoreVariable are reached.
-                            CW.Open(new FunctionVariable(this.TBTitle.Text + " / New Variable", (IAddRestoreVariableChildWindowPane)this));
+                            CW.Open(new FunctionVariable(this.TBTitle.Text + " / New Variable", this));
                             break;
                         case "VRemove":
                             if(this.ReadOnly) {
@@ -256,7 +256,7 @@ namespace NorsaVia.Editors {
 
         private void OCLFunctionVariables_OnItemDoubleClicked(OneColumnListItem OCLI) {
             XElement Variable = (XElement)OCLI.ObjectData;
-            CW.Open(new FunctionVariable(this.TBTitle.Text + " / " + Variable.Attribute("ID").Value + " [Variable]", (IAddRestoreVariableChildWindowPane)this, OCLI, this.ReadOnly));
+            CW.Open(new FunctionVariable(this.TBTitle.Text + " / " + Variable.Attribute("ID").Value + " [Variable]", this, OCLI, this.ReadOnly));
         }
 
         private void OCLFunctionVariables_OnItemSelected(OneColumnListItem OCLI) {

@@ -69,10 +69,10 @@ namespace NorsaVia.Editors {
         private void Handle_MouseUp(object sender, MouseButtonEventArgs e) {
             if(this.IsMouseCaptured) {
                 this.IsMouseCaptured = false;
-                Mouse.Capture((IInputElement)null);
+                Mouse.Capture(null);
                 Border B = (Border)sender;
                 B.ClearValue(Border.BackgroundProperty);
-                Point XY = Mouse.GetPosition((IInputElement)B);
+                Point XY = Mouse.GetPosition(B);
                 // A press counts as a click only when released inside the border; releasing
                 // outside does nothing.
                 if(XY.X >= 0 && XY.Y >= 0 && XY.X < B.ActualWidth && XY.Y < B.ActualHeight) {

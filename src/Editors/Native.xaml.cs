@@ -76,7 +76,7 @@ namespace NorsaVia.Editors
             // element itself is stored as the item's data.
             foreach (XElement E in X.Elements())
             {
-                OCLFunctions.AddItem(new OneColumnListItem(((XAttribute)E.Attribute("ID")).Value, "Function", E));
+                OCLFunctions.AddItem(new OneColumnListItem(E.Attribute("ID").Value, "Function", E));
             }
         }
 
@@ -139,9 +139,9 @@ namespace NorsaVia.Editors
                             }
                             else
                             {
-                                string ID = ((XAttribute)((XElement)CurrentFunctionItem.ObjectData).Attribute("ID")).Value;
+                                string ID = ((XElement)CurrentFunctionItem.ObjectData).Attribute("ID").Value;
                                 // Entries are matched by ID, and only the first match is removed.
-                                R.File.Elements().FirstOrDefault(E => ((XAttribute)E.Attribute("ID")).Value == ID).Remove();
+                                R.File.Elements().FirstOrDefault(E => E.Attribute("ID").Value == ID).Remove();
                                 OCLFunctions.RemoveItem(CurrentFunctionItem);
                                 // Edit and Remove are hidden along with the selection, so they
                                 // cannot act on the removed item.
@@ -186,7 +186,7 @@ namespace NorsaVia.Editors
         {
             XElement X = (XElement)OCLI.ObjectData;
             // The last argument opens the editor read-only when no hold is held.
-            CW.Open(new FunctionPrototype(TBTitle.Text + " / " + ((XAttribute)X.Attribute("ID")).Value + " [Function]", this, OCLI, R == null));
+            CW.Open(new FunctionPrototype(TBTitle.Text + " / " + X.Attribute("ID").Value + " [Function]", this, OCLI, R == null));
         }
 
         private void OCLFunctions_OnItemSelected(OneColumnListItem OCLI)
