@@ -549,7 +549,7 @@ namespace NorsaVia.Parsers
                         {
                         // A Cast always has exactly one slot, named "Value". The target type comes
                         // from the Type attribute and appears on the second line of the label.
-                        var ExprInt32 = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Value" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
+                        var EEWP = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Value" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
                             {
                             Description = "Cast As\r\n" + Expression.Attribute("Type").Value
                             };
@@ -561,14 +561,14 @@ namespace NorsaVia.Parsers
                             // is still returned with an empty slot.
                             try
                                 {
-                                ExprInt32.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, ExprInt32, Expression.Elements().First()));
+                                EEWP.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Elements().First()));
                                 }
                             catch (Exception)
                                 {
                                 NorsaViaMessageBox.ShowExpressionParseError();
                                 }
                             }
-                        return ExprInt32;
+                        return EEWP;
                         }
                     //-------------------------------
                     #endregion
@@ -608,25 +608,25 @@ namespace NorsaVia.Parsers
                             default:
                                 // One slot is created for each declared parameter, in declaration
                                 // order. Child elements are matched to slots by position only.
-                                var CpEF = new ExpressionEditorWithParameters(EEC, Container, Params, Expression, ExpressionEditorJoin.TypeEnum.Value)
+                                var EEWP = new ExpressionEditorWithParameters(EEC, Container, Params, Expression, ExpressionEditorJoin.TypeEnum.Value)
                                 {
                                 Description = "Call Function " + Expression.Attribute("Function").Value + "\r\n" + Description
                                 };
                                 // This counts the slots filled so far. It is also the index of the
                                 // next slot to fill.
-                                var CEx = 0;
+                                var Index = 0;
                                 foreach (XElement UndefinedExpression in Expression.Elements())
                                     {
                                     // For example, with 2 declared parameters and 3 child
                                     // elements, slots 0 and 1 are filled, the third child triggers
                                     // the message, and reading stops.
-                                    if (CEx != Params.Count)
+                                    if (Index != Params.Count)
                                         {
                                         // No try block surrounds this call. An argument that fails
                                         // to parse throws out of this method to whoever is parsing
                                         // the CallFunction.
-                                        CpEF.SetParameter(CEx, ParseValueExpression(ScopeContext, FunctionContext, EEC, CpEF, UndefinedExpression));
-                                        CEx++;
+                                        EEWP.SetParameter(Index, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, UndefinedExpression));
+                                        Index++;
                                         }
                                     else
                                         {
@@ -638,7 +638,7 @@ namespace NorsaVia.Parsers
                                         break;
                                         }
                                     }
-                                return CpEF;
+                                return EEWP;
                             }
                         }
                     //--------------------------------------------------
@@ -929,7 +929,7 @@ namespace NorsaVia.Parsers
                         {
                         // The comparison slots use the Value join type because their operands are
                         // parsed as value expressions, which may include nested conditions.
-                        var EEXr = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
+                        var EEWP = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
                             {
                             Description = "Equal\r\nCondition"
                             };
@@ -939,7 +939,7 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("LeftExpression").Elements().First()));
+                                EEWP.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("LeftExpression").Elements().First()));
                                 }
                             catch (Exception)
                                 {
@@ -950,14 +950,14 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(1, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("RightExpression").Elements().First()));
+                                EEWP.SetParameter(1, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("RightExpression").Elements().First()));
                                 }
                             catch (Exception)
                                 {
                                 NorsaViaMessageBox.ShowExpressionParseError();
                                 }
                             }
-                        return EEXr;
+                        return EEWP;
                         }
                     //------------------------------
                     #endregion
@@ -966,7 +966,7 @@ namespace NorsaVia.Parsers
                     //--------------------------------
                     case "Different":
                         {
-                        var EEXr = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
+                        var EEWP = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
                             {
                             Description = "Different\r\nCondition"
                             };
@@ -974,7 +974,7 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("LeftExpression").Elements().First()));
+                                EEWP.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("LeftExpression").Elements().First()));
                                 }
                             catch (Exception)
                                 {
@@ -985,14 +985,14 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(1, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("RightExpression").Elements().First()));
+                                EEWP.SetParameter(1, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("RightExpression").Elements().First()));
                                 }
                             catch (Exception)
                                 {
                                 NorsaViaMessageBox.ShowExpressionParseError();
                                 }
                             }
-                        return EEXr;
+                        return EEWP;
                         }
                     //--------------------------------
                     #endregion
@@ -1001,7 +1001,7 @@ namespace NorsaVia.Parsers
                     //---------------------------
                     case "Less":
                         {
-                        var EEXr = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
+                        var EEWP = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
                             {
                             Description = "Less\r\nCondition"
                             };
@@ -1009,7 +1009,7 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("LeftExpression").Elements().First()));
+                                EEWP.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("LeftExpression").Elements().First()));
                                 }
                             catch (Exception)
                                 {
@@ -1020,14 +1020,14 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(1, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("RightExpression").Elements().First()));
+                                EEWP.SetParameter(1, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("RightExpression").Elements().First()));
                                 }
                             catch (Exception)
                                 {
                                 NorsaViaMessageBox.ShowExpressionParseError();
                                 }
                             }
-                        return EEXr;
+                        return EEWP;
                         }
                     //------------------------------
                     #endregion
@@ -1036,7 +1036,7 @@ namespace NorsaVia.Parsers
                     //----------------------------------
                     case "LessOrEqual":
                         {
-                        var EEXr = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
+                        var EEWP = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
                             {
                             Description = "Less Or Equal\r\nCondition"
                             };
@@ -1044,7 +1044,7 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("LeftExpression").Elements().First()));
+                                EEWP.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("LeftExpression").Elements().First()));
                                 }
                             catch (Exception)
                                 {
@@ -1055,14 +1055,14 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(1, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("RightExpression").Elements().First()));
+                                EEWP.SetParameter(1, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("RightExpression").Elements().First()));
                                 }
                             catch (Exception)
                                 {
                                 NorsaViaMessageBox.ShowExpressionParseError();
                                 }
                             }
-                        return EEXr;
+                        return EEWP;
                         }
                     //----------------------------------
                     #endregion
@@ -1071,7 +1071,7 @@ namespace NorsaVia.Parsers
                     //------------------------------
                     case "Greater":
                         {
-                        var EEXr = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
+                        var EEWP = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
                             {
                             Description = "Greater\r\nCondition"
                             };
@@ -1079,7 +1079,7 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("LeftExpression").Elements().First()));
+                                EEWP.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("LeftExpression").Elements().First()));
                                 }
                             catch (Exception)
                                 {
@@ -1090,14 +1090,14 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(1, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("RightExpression").Elements().First()));
+                                EEWP.SetParameter(1, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("RightExpression").Elements().First()));
                                 }
                             catch (Exception)
                                 {
                                 NorsaViaMessageBox.ShowExpressionParseError();
                                 }
                             }
-                        return EEXr;
+                        return EEWP;
                         }
                     //------------------------------
                     #endregion
@@ -1106,7 +1106,7 @@ namespace NorsaVia.Parsers
                     //-----------------------------------
                     case "GreaterOrEqual":
                         {
-                        var EEXr = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
+                        var EEWP = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Value)
                             {
                             Description = "Greater Or Equal\r\nCondition"
                             };
@@ -1114,7 +1114,7 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("LeftExpression").Elements().First()));
+                                EEWP.SetParameter(0, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("LeftExpression").Elements().First()));
                                 }
                             catch (Exception)
                                 {
@@ -1125,14 +1125,14 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(1, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("RightExpression").Elements().First()));
+                                EEWP.SetParameter(1, ParseValueExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("RightExpression").Elements().First()));
                                 }
                             catch (Exception)
                                 {
                                 NorsaViaMessageBox.ShowExpressionParseError();
                                 }
                             }
-                        return EEXr;
+                        return EEWP;
                         }
                     //-----------------------------------
                     #endregion
@@ -1144,7 +1144,7 @@ namespace NorsaVia.Parsers
                         // And and Or slots use the Logical join type. Their children come from
                         // LeftCondition and RightCondition, not from LeftExpression and
                         // RightExpression.
-                        var EEXr = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Logical)
+                        var EEWP = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Logical)
                             {
                             Description = "And\r\nCondition"
                             };
@@ -1155,7 +1155,7 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(0, ParseLogicalExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("LeftCondition").Elements().First()));
+                                EEWP.SetParameter(0, ParseLogicalExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("LeftCondition").Elements().First()));
                                 }
                             catch (Exception)
                                 {
@@ -1166,14 +1166,14 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(1, ParseLogicalExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("RightCondition").Elements().First()));
+                                EEWP.SetParameter(1, ParseLogicalExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("RightCondition").Elements().First()));
                                 }
                             catch (Exception)
                                 {
                                 NorsaViaMessageBox.ShowExpressionParseError();
                                 }
                             }
-                        return EEXr;
+                        return EEWP;
                         }
                     //-----------------------------------
                     #endregion
@@ -1184,7 +1184,7 @@ namespace NorsaVia.Parsers
                         {
                         // This has the same structure as And. Slot 0 is LeftCondition, slot 1 is
                         // RightCondition, and only conditions are accepted.
-                        var EEXr = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Logical)
+                        var EEWP = new ExpressionEditorWithParameters(EEC, Container, new string[] { "Left", "Right" }, Expression, ExpressionEditorJoin.TypeEnum.Logical)
                             {
                             Description = "Or\r\nCondition"
                             };
@@ -1192,7 +1192,7 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(0, ParseLogicalExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("LeftCondition").Elements().First()));
+                                EEWP.SetParameter(0, ParseLogicalExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("LeftCondition").Elements().First()));
                                 }
                             catch (Exception)
                                 {
@@ -1203,14 +1203,14 @@ namespace NorsaVia.Parsers
                             {
                             try
                                 {
-                                EEXr.SetParameter(1, ParseLogicalExpression(ScopeContext, FunctionContext, EEC, EEXr, Expression.Element("RightCondition").Elements().First()));
+                                EEWP.SetParameter(1, ParseLogicalExpression(ScopeContext, FunctionContext, EEC, EEWP, Expression.Element("RightCondition").Elements().First()));
                                 }
                             catch (Exception)
                                 {
                                 NorsaViaMessageBox.ShowExpressionParseError();
                                 }
                             }
-                        return EEXr;
+                        return EEWP;
                         }
                     //---------------------------------
                     #endregion
