@@ -1581,14 +1581,12 @@ namespace NorsaVia.Parsers
                         {
                         // LeftCondition and RightCondition are cleared before the slot contents
                         // are added. Without this, old and new operands would both remain.
-                        var OldElements = EEE.Expression;
-                        OldElements.Element("LeftCondition").RemoveNodes();
-                        // The slot's element is cast to ExpressionEditorElement before the
-                        // recursive call, so a slot must hold an expression block.
-                        OldElements.Element("LeftCondition").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(0))));
-                        OldElements.Element("RightCondition").RemoveNodes();
-                        OldElements.Element("RightCondition").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(1))));
-                        return OldElements;
+                        EEE.Expression.Element("LeftCondition").RemoveNodes();
+                        // Each slot is unparsed recursively, so a slot must hold an expression block.
+                        EEE.Expression.Element("LeftCondition").Add(UnparseExpression(EEE.GetParameter(0)));
+                        EEE.Expression.Element("RightCondition").RemoveNodes();
+                        EEE.Expression.Element("RightCondition").Add(UnparseExpression(EEE.GetParameter(1)));
+                        return EEE.Expression;
                         }
                     //----------------------------------
                     #endregion
@@ -1597,12 +1595,11 @@ namespace NorsaVia.Parsers
                     //---------------------------------
                     case "And":
                         {
-                        var OldElements = EEE.Expression;
-                        OldElements.Element("LeftCondition").RemoveNodes();
-                        OldElements.Element("LeftCondition").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(0))));
-                        OldElements.Element("RightCondition").RemoveNodes();
-                        OldElements.Element("RightCondition").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(1))));
-                        return OldElements;
+                        EEE.Expression.Element("LeftCondition").RemoveNodes();
+                        EEE.Expression.Element("LeftCondition").Add(UnparseExpression(EEE.GetParameter(0)));
+                        EEE.Expression.Element("RightCondition").RemoveNodes();
+                        EEE.Expression.Element("RightCondition").Add(UnparseExpression(EEE.GetParameter(1)));
+                        return EEE.Expression;
                         }
                     //--------------------------------
                     #endregion
@@ -1611,16 +1608,15 @@ namespace NorsaVia.Parsers
                     //------------------------------------------
                     case "CallFunction":
                         {
-                        var OldElements = EEE.Expression;
                         // Every child of a CallFunction is removed, then one child is added per
                         // parameter, in slot order. The call ends up with exactly as many children
                         // as it has slots.
-                        OldElements.RemoveNodes();
+                        EEE.Expression.RemoveNodes();
                         foreach (ExpressionEditorElement UndefinedExpression in EEE.EnumerateParameters())
                             {
-                            OldElements.Add(UnparseExpression(UndefinedExpression));
+                            EEE.Expression.Add(UnparseExpression(UndefinedExpression));
                             }
-                        return OldElements;
+                        return EEE.Expression;
                         }
                     //------------------------------------------
                     #endregion
@@ -1629,12 +1625,11 @@ namespace NorsaVia.Parsers
                     //--------------------------------
                     case "Cast":
                         {
-                        var OldElements = EEE.Expression;
                         // A Cast keeps only its single operand. All existing children are removed,
                         // not just the first.
-                        OldElements.RemoveNodes();
-                        OldElements.Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(0))));
-                        return OldElements;
+                        EEE.Expression.RemoveNodes();
+                        EEE.Expression.Add(UnparseExpression(EEE.GetParameter(0)));
+                        return EEE.Expression;
                         }
                     //--------------------------------
                     #endregion
@@ -1643,12 +1638,11 @@ namespace NorsaVia.Parsers
                     //------------------------------
                     case "Different":
                         {
-                        var OldElements = EEE.Expression;
-                        OldElements.Element("LeftExpression").RemoveNodes();
-                        OldElements.Element("LeftExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(0))));
-                        OldElements.Element("RightExpression").RemoveNodes();
-                        OldElements.Element("RightExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(1))));
-                        return OldElements;
+                        EEE.Expression.Element("LeftExpression").RemoveNodes();
+                        EEE.Expression.Element("LeftExpression").Add(UnparseExpression(EEE.GetParameter(0)));
+                        EEE.Expression.Element("RightExpression").RemoveNodes();
+                        EEE.Expression.Element("RightExpression").Add(UnparseExpression(EEE.GetParameter(1)));
+                        return EEE.Expression;
                         }
 
                     //------------------------------
@@ -1658,12 +1652,11 @@ namespace NorsaVia.Parsers
                     //----------------------------
                     case "Divide":
                         {
-                        var OldElements = EEE.Expression;
-                        OldElements.Element("LeftExpression").RemoveNodes();
-                        OldElements.Element("LeftExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(0))));
-                        OldElements.Element("RightExpression").RemoveNodes();
-                        OldElements.Element("RightExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(1))));
-                        return OldElements;
+                        EEE.Expression.Element("LeftExpression").RemoveNodes();
+                        EEE.Expression.Element("LeftExpression").Add(UnparseExpression(EEE.GetParameter(0)));
+                        EEE.Expression.Element("RightExpression").RemoveNodes();
+                        EEE.Expression.Element("RightExpression").Add(UnparseExpression(EEE.GetParameter(1)));
+                        return EEE.Expression;
                         }
                     //----------------------------
                     #endregion
@@ -1672,12 +1665,11 @@ namespace NorsaVia.Parsers
                     //-------------------------
                     case "Equal":
                         {
-                        var OldElements = EEE.Expression;
-                        OldElements.Element("LeftExpression").RemoveNodes();
-                        OldElements.Element("LeftExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(0))));
-                        OldElements.Element("RightExpression").RemoveNodes();
-                        OldElements.Element("RightExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(1))));
-                        return OldElements;
+                        EEE.Expression.Element("LeftExpression").RemoveNodes();
+                        EEE.Expression.Element("LeftExpression").Add(UnparseExpression(EEE.GetParameter(0)));
+                        EEE.Expression.Element("RightExpression").RemoveNodes();
+                        EEE.Expression.Element("RightExpression").Add(UnparseExpression(EEE.GetParameter(1)));
+                        return EEE.Expression;
                         }
                     //------------------------
                     #endregion
@@ -1686,12 +1678,11 @@ namespace NorsaVia.Parsers
                     //--------------------------
                     case "Greater":
                         {
-                        var OldElements = EEE.Expression;
-                        OldElements.Element("LeftExpression").RemoveNodes();
-                        OldElements.Element("LeftExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(0))));
-                        OldElements.Element("RightExpression").RemoveNodes();
-                        OldElements.Element("RightExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(1))));
-                        return OldElements;
+                        EEE.Expression.Element("LeftExpression").RemoveNodes();
+                        EEE.Expression.Element("LeftExpression").Add(UnparseExpression(EEE.GetParameter(0)));
+                        EEE.Expression.Element("RightExpression").RemoveNodes();
+                        EEE.Expression.Element("RightExpression").Add(UnparseExpression(EEE.GetParameter(1)));
+                        return EEE.Expression;
                         }
                     //---------------------------
                     #endregion
@@ -1700,12 +1691,11 @@ namespace NorsaVia.Parsers
                     //------------------------------
                     case "GreaterOrEqual":
                         {
-                        var OldElements = EEE.Expression;
-                        OldElements.Element("LeftExpression").RemoveNodes();
-                        OldElements.Element("LeftExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(0))));
-                        OldElements.Element("RightExpression").RemoveNodes();
-                        OldElements.Element("RightExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(1))));
-                        return OldElements;
+                        EEE.Expression.Element("LeftExpression").RemoveNodes();
+                        EEE.Expression.Element("LeftExpression").Add(UnparseExpression(EEE.GetParameter(0)));
+                        EEE.Expression.Element("RightExpression").RemoveNodes();
+                        EEE.Expression.Element("RightExpression").Add(UnparseExpression(EEE.GetParameter(1)));
+                        return EEE.Expression;
                         }
                     //-------------------------------
                     #endregion
@@ -1714,12 +1704,11 @@ namespace NorsaVia.Parsers
                     //--------------------------
                     case "Less":
                         {
-                        var OldElements = EEE.Expression;
-                        OldElements.Element("LeftExpression").RemoveNodes();
-                        OldElements.Element("LeftExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(0))));
-                        OldElements.Element("RightExpression").RemoveNodes();
-                        OldElements.Element("RightExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(1))));
-                        return OldElements;
+                        EEE.Expression.Element("LeftExpression").RemoveNodes();
+                        EEE.Expression.Element("LeftExpression").Add(UnparseExpression(EEE.GetParameter(0)));
+                        EEE.Expression.Element("RightExpression").RemoveNodes();
+                        EEE.Expression.Element("RightExpression").Add(UnparseExpression(EEE.GetParameter(1)));
+                        return EEE.Expression;
                         }
                     //---------------------------
                     #endregion
@@ -1727,41 +1716,33 @@ namespace NorsaVia.Parsers
                     #region LessOrEqual
                     //--------------------------------
                     case "LessOrEqual":
-                        // Sections from here on have no braces, so this variable is shared with
-                        // the Multiply, Subtract and Sum sections. They assign it again instead of
-                        // declaring it again, which would not compile in the shared switch scope.
-                        XElement OldElements1 = EEE.Expression;
-                        OldElements1.Element("LeftExpression").RemoveNodes();
-                        OldElements1.Element("LeftExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(0))));
-                        OldElements1.Element("RightExpression").RemoveNodes();
-                        OldElements1.Element("RightExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(1))));
-                        return OldElements1;
+                        EEE.Expression.Element("LeftExpression").RemoveNodes();
+                        EEE.Expression.Element("LeftExpression").Add(UnparseExpression(EEE.GetParameter(0)));
+                        EEE.Expression.Element("RightExpression").RemoveNodes();
+                        EEE.Expression.Element("RightExpression").Add(UnparseExpression(EEE.GetParameter(1)));
+                        return EEE.Expression;
                     //--------------------------------- ----
                     #endregion
 
                     #region Multiply
                     //-------------------------------
                     case "Multiply":
-                        // OldElements1 is assigned again here. It keeps no value from the
-                        // LessOrEqual section, because only one section runs per call.
-                        OldElements1 = EEE.Expression;
-                        OldElements1.Element("LeftExpression").RemoveNodes();
-                        OldElements1.Element("LeftExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(0))));
-                        OldElements1.Element("RightExpression").RemoveNodes();
-                        OldElements1.Element("RightExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(1))));
-                        return OldElements1;
+                        EEE.Expression.Element("LeftExpression").RemoveNodes();
+                        EEE.Expression.Element("LeftExpression").Add(UnparseExpression(EEE.GetParameter(0)));
+                        EEE.Expression.Element("RightExpression").RemoveNodes();
+                        EEE.Expression.Element("RightExpression").Add(UnparseExpression(EEE.GetParameter(1)));
+                        return EEE.Expression;
                     //-------------------------------
                     #endregion
 
                     #region Subtract
                     //------------------------------
                     case "Subtract":
-                        OldElements1 = EEE.Expression;
-                        OldElements1.Element("LeftExpression").RemoveNodes();
-                        OldElements1.Element("LeftExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(0))));
-                        OldElements1.Element("RightExpression").RemoveNodes();
-                        OldElements1.Element("RightExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(1))));
-                        return OldElements1;
+                        EEE.Expression.Element("LeftExpression").RemoveNodes();
+                        EEE.Expression.Element("LeftExpression").Add(UnparseExpression(EEE.GetParameter(0)));
+                        EEE.Expression.Element("RightExpression").RemoveNodes();
+                        EEE.Expression.Element("RightExpression").Add(UnparseExpression(EEE.GetParameter(1)));
+                        return EEE.Expression;
                     //------------------------------
                     #endregion
 
@@ -1769,12 +1750,11 @@ namespace NorsaVia.Parsers
                     //--------------------------
                     case "Remainder":
                     case "Sum":
-                        OldElements1 = EEE.Expression;
-                        OldElements1.Element("LeftExpression").RemoveNodes();
-                        OldElements1.Element("LeftExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(0))));
-                        OldElements1.Element("RightExpression").RemoveNodes();
-                        OldElements1.Element("RightExpression").Add(UnparseExpression(((ExpressionEditorElement)EEE.GetParameter(1))));
-                        return OldElements1;
+                        EEE.Expression.Element("LeftExpression").RemoveNodes();
+                        EEE.Expression.Element("LeftExpression").Add(UnparseExpression(EEE.GetParameter(0)));
+                        EEE.Expression.Element("RightExpression").RemoveNodes();
+                        EEE.Expression.Element("RightExpression").Add(UnparseExpression(EEE.GetParameter(1)));
+                        return EEE.Expression;
                     //--------------------------
                     #endregion
 
