@@ -351,11 +351,10 @@ namespace NorsaVia.Parsers
                         {
                         // The block's own XElement is changed in place. Both branch containers are
                         // cleared, then refilled from the blocks in their current editor order.
-                        var OldElements = CEE.Instruction;
                         // Each branch container is emptied before it is refilled. If it were not
                         // cleared, children from the original XML would stay next to the rewritten
                         // ones and be duplicated.
-                        var Container = OldElements.Element("TruePath");
+                        var Container = CEE.Instruction.Element("TruePath");
                         Container.Elements().Remove();
                         // Nested blocks are unparsed recursively, so each child's XElement is
                         // edited in place before it is attached here.
@@ -363,12 +362,12 @@ namespace NorsaVia.Parsers
                             Container.Add(UnparseInstruction(UndefinedInstruction));
                         // Unparsing an If looks up a FalsePath element in its stored XElement and
                         // uses it in the same way as TruePath; one that reading did without is added.
-                        Container = OldElements.Element("FalsePath");
-                        if (Container == null) OldElements.Add(Container = new XElement("FalsePath"));
+                        Container = CEE.Instruction.Element("FalsePath");
+                        if (Container == null) CEE.Instruction.Add(Container = new XElement("FalsePath"));
                         Container.Elements().Remove();
                         foreach (CodeEditorElement UndefinedInstruction in CEE.EnumerateFalsePathInstructions())
                             Container.Add(UnparseInstruction(UndefinedInstruction));
-                        return OldElements;
+                        return CEE.Instruction;
                         }
                     //--------------------------------------------
                     #endregion
@@ -379,19 +378,18 @@ namespace NorsaVia.Parsers
                         {
                         // The Try and Catch containers are rewritten in the same way as the If
                         // branches. Each is cleared first, then refilled in editor order.
-                        var OldElements = CEE.Instruction;
-                        var Container = OldElements.Element("Try");
+                        var Container = CEE.Instruction.Element("Try");
                         Container.Elements().Remove();
                         foreach (CodeEditorElement UndefinedInstruction in CEE.EnumerateTryInstructions())
                             Container.Add(UnparseInstruction(UndefinedInstruction));
                         // Unparsing a TryCatch looks up a Catch element in its stored XElement and
                         // uses it in the same way as Try; one that reading did without is added.
-                        Container = OldElements.Element("Catch");
-                        if (Container == null) OldElements.Add(Container = new XElement("Catch"));
+                        Container = CEE.Instruction.Element("Catch");
+                        if (Container == null) CEE.Instruction.Add(Container = new XElement("Catch"));
                         Container.Elements().Remove();
                         foreach (CodeEditorElement UndefinedInstruction in CEE.EnumerateCatchInstructions())
                             Container.Add(UnparseInstruction(UndefinedInstruction));
-                        return OldElements;
+                        return CEE.Instruction;
                         }
                     //--------------------------------------------------
                     #endregion
@@ -403,12 +401,11 @@ namespace NorsaVia.Parsers
                         // The Code container is emptied and rebuilt from the loop's blocks.
                         // Removing, adding or reordering blocks in the editor is written back this
                         // way.
-                        var OldElements = CEE.Instruction;
-                        var Container = OldElements.Element("Code");
+                        var Container = CEE.Instruction.Element("Code");
                         Container.Elements().Remove();
                         foreach (CodeEditorElement UndefinedInstruction in CEE.EnumerateInstructions())
                             Container.Add(UnparseInstruction(UndefinedInstruction));
-                        return OldElements;
+                        return CEE.Instruction;
                         }
                     //-------------------------------------------
                     #endregion
