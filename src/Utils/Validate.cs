@@ -271,7 +271,7 @@ namespace NorsaVia.Utils
 						else
 						{
 							// Is a user library or class function
-							bool IsNetClass = true;
+							bool IsLibrary = true;
 							// Only user-type entries are considered here. The loop stops at the
 							// first type whose "<Key> Functions" name matches.
 							foreach( var E in ElementsType ) 
@@ -290,13 +290,13 @@ namespace NorsaVia.Utils
 									// Clearing the flag skips the library lookup below. Without
 									// it, the type-scope name would be looked up a second time as
 									// a library.
-									IsNetClass = false;
+									IsLibrary = false;
 									break;
 								}
 							}
 							// Reached when no user type matched. The scope text is then used as
 							// is, as the name of a library.
-							if( IsNetClass )
+							if( IsLibrary )
 							{
 								FunctionInfo FI;
 								if( !FunctionsInfo.TryGetValue( Normalize.FunctionPathRequest( ScopeContext, ExpressionScope, Instruction.Attribute( "Function" ).Value ), out FI ) )
@@ -437,7 +437,7 @@ namespace NorsaVia.Utils
 						else
 						{
 							// Is a user library or class function
-							bool IsNetClass = true;
+							bool IsLibrary = true;
 							foreach( var E in ElementsType ) 
 							{
 								if( E.Value == ElementType.UserType && E.Key + " Functions" == ExpressionScope ) // It is a .NET class function
@@ -446,11 +446,11 @@ namespace NorsaVia.Utils
 									if( !FunctionsInfo.TryGetValue( Normalize.FunctionPathRequest( ScopeContext, E.Key, Expression.Attribute( "Function" ).Value ), out FI ) )
 									{ OCLValidationErros.AddItem( new OneColumnListItem( Prefix + " - Unknown scope/function" ) ); return; }
 									ParameterCount = FI.ParameterCount + 1; // Deas the state return variable for Native and POO class.
-									IsNetClass = false;
+									IsLibrary = false;
 									break;
 								}
 							}
-							if( IsNetClass )
+							if( IsLibrary )
 							{
 								FunctionInfo FI;
 								if( !FunctionsInfo.TryGetValue( Normalize.FunctionPathRequest( ScopeContext, ExpressionScope, Expression.Attribute( "Function" ).Value ), out FI ) )
