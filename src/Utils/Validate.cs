@@ -47,12 +47,12 @@ namespace NorsaVia.Utils
 				{ Validate.Type.Validate( OCLValidationErros, ElementsType, ContextoDentro + " / " + Parameter.Attribute( "ID" ).Value + " [Parameter]", Parameter.Attribute( "Type" ).Value ); }
 				foreach( XElement Variable in Function.Element( "Variables" ).Elements() )
 				{
-					string ContextoDentro2 = ContextoDentro + " / " + Variable.Attribute( "ID" ).Value + " [Variable]";
-					Validate.Type.Validate( OCLValidationErros, ElementsType, ContextoDentro2, Variable.Attribute( "Type" ).Value );
+					string ContextoVariavel = ContextoDentro + " / " + Variable.Attribute( "ID" ).Value + " [Variable]";
+					Validate.Type.Validate( OCLValidationErros, ElementsType, ContextoVariavel, Variable.Attribute( "Type" ).Value );
 					// A variable's initial value is optional. When one is present, only its first
 					// child is validated.
 					if( Variable.HasElements )
-					{ Validate.ValueExpression.Validate( OCLValidationErros, ContextoDentro2, ElementsType, VariablesInfo, FunctionsInfo, File, Function.Attribute( "ID" ).Value, Variable.Elements().First() ); }
+					{ Validate.ValueExpression.Validate( OCLValidationErros, ContextoVariavel, ElementsType, VariablesInfo, FunctionsInfo, File, Function.Attribute( "ID" ).Value, Variable.Elements().First() ); }
 				}
 				{ int Count = 1; foreach( XElement Instruction in Function.Element( "Code" ).Elements() ) { Validate.Instruction.Validate( OCLValidationErros, ContextoDentro + " / Instruction " + Count, ElementsType, VariablesInfo, FunctionsInfo, File, Function.Attribute( "ID" ).Value, Instruction ); Count++; } }
 			}
@@ -107,10 +107,10 @@ namespace NorsaVia.Utils
 				{ Validate.Type.Validate( OCLValidationErros, ElementsType, ContextoDentro + " / " + Parameter.Attribute( "ID" ).Value + " [Parameter]", Parameter.Attribute( "Type" ).Value ); }
 				foreach( XElement Variable in Function.Element( "Variables" ).Elements() )
 				{
-					string ContextoDentro2 = ContextoDentro + " / " + Variable.Attribute( "ID" ).Value + " [Variable]";
-					Validate.Type.Validate( OCLValidationErros, ElementsType, ContextoDentro2, Variable.Attribute( "Type" ).Value );
+					string ContextoVariavel = ContextoDentro + " / " + Variable.Attribute( "ID" ).Value + " [Variable]";
+					Validate.Type.Validate( OCLValidationErros, ElementsType, ContextoVariavel, Variable.Attribute( "Type" ).Value );
 					if( Variable.HasElements )
-					{ Validate.ValueExpression.Validate( OCLValidationErros, ContextoDentro2, ElementsType, VariablesInfo, FunctionsInfo, File, Function.Attribute( "ID" ).Value, Variable.Elements().First() ); }
+					{ Validate.ValueExpression.Validate( OCLValidationErros, ContextoVariavel, ElementsType, VariablesInfo, FunctionsInfo, File, Function.Attribute( "ID" ).Value, Variable.Elements().First() ); }
 				}
 				{ int Count = 1; foreach( XElement Instruction in Function.Element( "Code" ).Elements() ) { Validate.Instruction.Validate( OCLValidationErros, ContextoDentro + " / Instruction " + Count, ElementsType, VariablesInfo, FunctionsInfo, File, Function.Attribute( "ID" ).Value, Instruction ); Count++; } }
 			}
