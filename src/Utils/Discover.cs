@@ -155,9 +155,9 @@ namespace NorsaVia.Utils
 				list.Add("{ " + current.Attribute("ID").Value + " }");
 			}
 			IEnumerable<XElement> enumerable = IsKnown.KnownTypes.Elements().Where(T => T.Attribute("Scope").Value == "True");
-			foreach (XElement current2 in enumerable)
+			foreach (XElement current in enumerable)
 			{
-				list.Add("{ " + current2.Attribute("ID").Value + " Functions }");
+				list.Add("{ " + current.Attribute("ID").Value + " Functions }");
 			}
 			string[] files = Directory.GetFiles(NorsaViaWindow.InputFolder, "*.xml");
 			List<string> result;
@@ -228,8 +228,8 @@ namespace NorsaVia.Utils
 			}
 			else
 			{
-				XElement xmlScope2 = FileBroker.PeekFile(NorsaViaWindow.InputFolder + "\\" + Scope + ".xml");
-				result = Discover.GetElementVariables(xmlScope2);
+				XElement xmlScope = FileBroker.PeekFile(NorsaViaWindow.InputFolder + "\\" + Scope + ".xml");
+				result = Discover.GetElementVariables(xmlScope);
 			}
 			return result;
 		}
