@@ -310,7 +310,7 @@ namespace NorsaVia.Utils
 
 		public static List<string> Functions(string ScopeContext, string Scope)
 		{
-			bool SearchInSequences;
+			bool SearchInBindings;
 			XElement xmlScope;
 			// Scope strings come from FunctionScopes, and the braces must already be stripped.
 			// "Name Functions" means a built-in type or a Native file, "View" means the bindings
@@ -324,19 +324,19 @@ namespace NorsaVia.Utils
 				// Only the " Functions" suffix is cut off, so a file whose own name contains it keeps
 				// its path.
 				xmlScope = FileBroker.PeekFile(NorsaViaWindow.InputFolder + "\\" + Scope.Substring(0, Scope.Length - " Functions".Length) + ".xml");
-				SearchInSequences = false;
+				SearchInBindings = false;
 			}
 			else if (Scope == "View")
 			{
 				xmlScope = FileBroker.PeekFile(NorsaViaWindow.InputFolder + "\\" + ScopeContext + ".xml");
-				SearchInSequences = true;
+				SearchInBindings = true;
 			}
 			else
 			{
 				xmlScope = FileBroker.PeekFile(NorsaViaWindow.InputFolder + "\\" + Scope + ".xml");
-				SearchInSequences = false;
+				SearchInBindings = false;
 			}
-			return Discover.GetElementFunctions(xmlScope, SearchInSequences);
+			return Discover.GetElementFunctions(xmlScope, SearchInBindings);
 		}
 
 		private static List<string> GetKnownScopeFunctions(string Scope)
@@ -388,7 +388,7 @@ namespace NorsaVia.Utils
 
 		public static List<StringPair> FunctionParameters(string ScopeContext, string Scope, string Function)
 		{
-			bool SearchInSequences;
+			bool SearchInBindings;
 			XElement xmlScope;
 			string item = null;
 			if (Scope.EndsWith(" Functions"))
@@ -399,19 +399,19 @@ namespace NorsaVia.Utils
 				}
 				item = Scope.Substring(0, Scope.Length - " Functions".Length);
 				xmlScope = FileBroker.PeekFile(NorsaViaWindow.InputFolder + "\\" + item + ".xml");
-				SearchInSequences = false;
+				SearchInBindings = false;
 			}
 			else if (Scope == "View")
 			{
 				xmlScope = FileBroker.PeekFile(NorsaViaWindow.InputFolder + "\\" + ScopeContext + ".xml");
-				SearchInSequences = true;
+				SearchInBindings = true;
 			}
 			else
 			{
 				xmlScope = FileBroker.PeekFile(NorsaViaWindow.InputFolder + "\\" + Scope + ".xml");
-				SearchInSequences = false;
+				SearchInBindings = false;
 			}
-			List<StringPair> list = Discover.GetElementFunctionParameters(xmlScope, Function, SearchInSequences);
+			List<StringPair> list = Discover.GetElementFunctionParameters(xmlScope, Function, SearchInBindings);
 			if (item != null)
 			{
 				// For a "Name Functions" scope the file's own name goes first as an implicit self
