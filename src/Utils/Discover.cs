@@ -21,7 +21,6 @@ namespace NorsaVia.Utils
 				list.Add(XmlKnownType.Attribute("ID").Value);
 			}
 			string[] files = Directory.GetFiles(NorsaViaWindow.InputFolder, "*.xml");
-			List<string> result;
 			foreach (string FilePath in files)
 			{
 				// Only files that Validate reports as 0 are opened. Any other result silently
@@ -40,8 +39,7 @@ namespace NorsaVia.Utils
 				}
 			}
 			list.Sort();
-			result = list;
-			return result;
+			return list;
 		}
 
 		public static List<string> Types()
@@ -56,7 +54,6 @@ namespace NorsaVia.Utils
 				list.Add(current.Attribute("ID").Value);
 			}
 			string[] files = Directory.GetFiles(NorsaViaWindow.InputFolder, "*.xml");
-			List<string> result;
 			foreach (string text in files)
 			{
 				if (FileBroker.Validate(text) == 0)
@@ -71,8 +68,7 @@ namespace NorsaVia.Utils
 				}
 			}
 			list.Sort();
-			result = list;
-			return result;
+			return list;
 		}
 
 		public static List<string> ValueTypes()
@@ -110,7 +106,6 @@ namespace NorsaVia.Utils
 			}
 			list.Add("( Global )");
 			string[] files = Directory.GetFiles(NorsaViaWindow.InputFolder, "*.xml");
-			List<string> result;
 			foreach (string text in files)
 			{
 				if (FileBroker.Validate(text) == 0)
@@ -140,8 +135,7 @@ namespace NorsaVia.Utils
 				}
 			}
 			list.Sort();
-			result = list;
-			return result;
+			return list;
 		}
 
 		public static List<string> FunctionScopes(string Scope)
@@ -160,7 +154,6 @@ namespace NorsaVia.Utils
 				list.Add("{ " + current.Attribute("ID").Value + " Functions }");
 			}
 			string[] files = Directory.GetFiles(NorsaViaWindow.InputFolder, "*.xml");
-			List<string> result;
 			foreach (string text in files)
 			{
 				if (FileBroker.Validate(text) == 0)
@@ -202,8 +195,7 @@ namespace NorsaVia.Utils
 				}
 			}
 			list.Sort();
-			result = list;
-			return result;
+			return list;
 		}
 
 		public static List<string> Variables(string ScopeContext, string FunctionContext, string Scope)
