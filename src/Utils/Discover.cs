@@ -382,15 +382,15 @@ namespace NorsaVia.Utils
 		{
 			bool SearchInBindings;
 			XElement xmlScope;
-			string item = null;
+			string SelfParam = null;
 			if (Scope.EndsWith(" Functions"))
 			{
 				if (IsKnown.Scope(Scope))
 				{
 					return Discover.GetKnownScopeFunctionParameters(Scope, Function);
 				}
-				item = Scope.Substring(0, Scope.Length - " Functions".Length);
-				xmlScope = FileBroker.PeekFile(NorsaViaWindow.InputFolder + "\\" + item + ".xml");
+				SelfParam = Scope.Substring(0, Scope.Length - " Functions".Length);
+				xmlScope = FileBroker.PeekFile(NorsaViaWindow.InputFolder + "\\" + SelfParam + ".xml");
 				SearchInBindings = false;
 			}
 			else if (Scope == "View")
@@ -404,12 +404,12 @@ namespace NorsaVia.Utils
 				SearchInBindings = false;
 			}
 			List<StringPair> list = Discover.GetElementFunctionParameters(xmlScope, Function, SearchInBindings);
-			if (item != null)
+			if (SelfParam != null)
 			{
 				// For a "Name Functions" scope the file's own name goes first as an implicit self
 				// argument, with its type equal to its name. This mirrors SelfParam for built-in
 				// scope types.
-				list.Insert(0, new StringPair(item, item));
+				list.Insert(0, new StringPair(SelfParam, SelfParam));
 			}
 			return list;
 		}
