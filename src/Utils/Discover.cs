@@ -414,16 +414,16 @@ namespace NorsaVia.Utils
 			return list;
 		}
 
-		private static List<StringPair> GetKnownScopeFunctionParameters(string Type, string Function)
+		private static List<StringPair> GetKnownScopeFunctionParameters(string Scope, string Function)
 		{
 			string SelfParam = null;
 			XElement xmlScope = (from S in IsKnown.KnownScopes.Elements()
-			where S.Attribute("ID").Value == Type
+			where S.Attribute("ID").Value == Scope
 			select S).FirstOrDefault<XElement>();
 			if (xmlScope == null)
 			{
 				xmlScope = (from T in IsKnown.KnownTypes.Elements()
-				where T.Attribute("ID").Value + " Functions" == Type && T.Attribute("Scope").Value == "True"
+				where T.Attribute("ID").Value + " Functions" == Scope && T.Attribute("Scope").Value == "True"
 				select T).First<XElement>();
 				SelfParam = xmlScope.Attribute("ID").Value;
 			}
