@@ -116,8 +116,7 @@ namespace NorsaVia.Utils
 					{
 						if (localName == "External")
 						{
-							string item = Path.GetFileNameWithoutExtension(text);
-							list.Add(item);
+							list.Add(Path.GetFileNameWithoutExtension(text));
 							continue;
 						}
 						if (!(localName == "Library"))
