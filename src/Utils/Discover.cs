@@ -54,15 +54,15 @@ namespace NorsaVia.Utils
 				list.Add(current.Attribute("ID").Value);
 			}
 			string[] files = Directory.GetFiles(NorsaViaWindow.InputFolder, "*.xml");
-			foreach (string text in files)
+			foreach (string FilePath in files)
 			{
-				if (FileBroker.Validate(text) == 0)
+				if (FileBroker.Validate(FilePath) == 0)
 				{
-					XElement xmlDocument = FileBroker.PeekFile(text);
+					XElement xmlDocument = FileBroker.PeekFile(FilePath);
 					string localName;
 					if ((localName = xmlDocument.Name.LocalName) != null && localName == "Native")
 					{
-						list.Add(Path.GetFileNameWithoutExtension(text));
+						list.Add(Path.GetFileNameWithoutExtension(FilePath));
 					}
 					xmlDocument = null;
 				}
@@ -106,24 +106,24 @@ namespace NorsaVia.Utils
 			}
 			list.Add("( Global )");
 			string[] files = Directory.GetFiles(NorsaViaWindow.InputFolder, "*.xml");
-			foreach (string text in files)
+			foreach (string FilePath in files)
 			{
-				if (FileBroker.Validate(text) == 0)
+				if (FileBroker.Validate(FilePath) == 0)
 				{
-					XElement xmlDocument = FileBroker.PeekFile(text);
+					XElement xmlDocument = FileBroker.PeekFile(FilePath);
 					string localName;
 					if ((localName = xmlDocument.Name.LocalName) != null)
 					{
 						if (localName == "External")
 						{
-							list.Add(Path.GetFileNameWithoutExtension(text));
+							list.Add(Path.GetFileNameWithoutExtension(FilePath));
 							continue;
 						}
 						if (!(localName == "Library"))
 						{
 							continue;
 						}
-						string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(text);
+						string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(FilePath);
 						// The library being edited is left out, so it is not listed as a foreign
 						// scope of itself. External files are always listed.
 						if (fileNameWithoutExtension != Scope)
@@ -153,12 +153,12 @@ namespace NorsaVia.Utils
 				list.Add("{ " + current.Attribute("ID").Value + " Functions }");
 			}
 			string[] files = Directory.GetFiles(NorsaViaWindow.InputFolder, "*.xml");
-			foreach (string text in files)
+			foreach (string FilePath in files)
 			{
-				if (FileBroker.Validate(text) == 0)
+				if (FileBroker.Validate(FilePath) == 0)
 				{
-					XElement xmlDocument = FileBroker.PeekFile(text);
-					string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(text);
+					XElement xmlDocument = FileBroker.PeekFile(FilePath);
+					string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(FilePath);
 					string localName;
 					if ((localName = xmlDocument.Name.LocalName) != null)
 					{
