@@ -225,16 +225,16 @@ namespace NorsaVia.Utils
 			return result;
 		}
 
-		private static List<string> GetElementVariables(XElement Type)
+		private static List<string> GetElementVariables(XElement Scope)
 		{
 			List<string> list = new List<string>();
 			IEnumerable<XElement> enumerable;
-			switch (Type.Name.LocalName)
+			switch (Scope.Name.LocalName)
 			{
 				case "Behavior":
 				case "Library":
 				case "External":
-					enumerable = Type.Element("Variables").Elements();
+					enumerable = Scope.Element("Variables").Elements();
 					break;
 				default:
 					// Callers must pass a file whose root is one of the listed kinds. A Native
@@ -249,15 +249,15 @@ namespace NorsaVia.Utils
 			return list;
 		}
 
-		private static List<string> GetInitializationFunctionVariables(XElement Type)
+		private static List<string> GetInitializationFunctionVariables(XElement Scope)
 		{
 			List<string> list = new List<string>();
 			IEnumerable<XElement> enumerable;
-			switch (Type.Name.LocalName)
+			switch (Scope.Name.LocalName)
 			{
 				case "Behavior":
 				case "Library":
-					enumerable = Type.Element("Initialization").Element("Variables").Elements();
+					enumerable = Scope.Element("Initialization").Element("Variables").Elements();
 					break;
 				default:
 					throw new ArgumentOutOfRangeException();
@@ -270,19 +270,19 @@ namespace NorsaVia.Utils
 			return list;
 		}
 
-		private static List<string> GetFunctionParametersAndVariables(XElement Type, string Function)
+		private static List<string> GetFunctionParametersAndVariables(XElement Scope, string Function)
 		{
 			List<string> list = new List<string>();
 			XElement xmlFunction;
 			IEnumerable<XElement> enumerable;
-			switch (Type.Name.LocalName)
+			switch (Scope.Name.LocalName)
 			{
 				case "Behavior":
 				case "Library":
 					// First throws if no function has this ID. A Behavior or Library function must
 					// contain both Variables and Parameters children, or a NullReferenceException
 					// follows.
-					xmlFunction = Type.Element("Functions").Elements().First(E => E.Attribute("ID").Value == Function);
+					xmlFunction = Scope.Element("Functions").Elements().First(E => E.Attribute("ID").Value == Function);
 					// Union also removes duplicates, so a variable and a parameter that are the
 					// same XElement appear once. Separate elements that share an ID are both kept,
 					// because XElement compares by reference.
@@ -441,31 +441,31 @@ namespace NorsaVia.Utils
 			return list;
 		}
 
-		private static List<StringPair> GetElementFunctionParameters(XElement Type, string Function, bool SearchInBindings)
+		private static List<StringPair> GetElementFunctionParameters(XElement Scope, string Function, bool SearchInBindings)
 		{
 			IEnumerable<XElement> enumerable;
-			switch (Type.Name.LocalName)
+			switch (Scope.Name.LocalName)
 			{
 				case "Behavior":
 					if (SearchInBindings)
 					{
 						// Binding parameters are the direct children of the binding element.
 						// Behavior and Library functions nest theirs under Parameters.
-						enumerable = Type.Element("Bindings").Elements().First(F => F.Attribute("ID").Value == Function).Elements();
+						enumerable = Scope.Element("Bindings").Elements().First(F => F.Attribute("ID").Value == Function).Elements();
 					}
 					else
 					{
-						enumerable = Type.Element("Functions").Elements().First(F => F.Attribute("ID").Value == Function).Element("Parameters").Elements();
+						enumerable = Scope.Element("Functions").Elements().First(F => F.Attribute("ID").Value == Function).Element("Parameters").Elements();
 					}
 					break;
 				case "Native":
-					enumerable = Type.Elements().First(F => F.Attribute("ID").Value == Function).Elements();
+					enumerable = Scope.Elements().First(F => F.Attribute("ID").Value == Function).Elements();
 					break;
 				case "Library":
-					enumerable = Type.Element("Functions").Elements().First(F => F.Attribute("ID").Value == Function).Element("Parameters").Elements();
+					enumerable = Scope.Element("Functions").Elements().First(F => F.Attribute("ID").Value == Function).Element("Parameters").Elements();
 					break;
 				case "External":
-					enumerable = Type.Element("Functions").Elements().First(F => F.Attribute("ID").Value == Function).Elements();
+					enumerable = Scope.Element("Functions").Elements().First(F => F.Attribute("ID").Value == Function).Elements();
 					break;
 				default:
 					throw new ArgumentOutOfRangeException();
